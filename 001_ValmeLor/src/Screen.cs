@@ -30,6 +30,7 @@ namespace ValmeLor
         public bool RenderParent { get; set; }
 
         protected Menu m_Menu = new Menu();
+        protected Vector2 m_ScreenSize = new Vector2(ScreenManager.SCREEN_WIDTH, ScreenManager.SCREEN_HEIGHT);
         public Vector2 Camera { get; set; }
 
         protected List<IDrawableNode> m_Nodes = new List<IDrawableNode>();

@@ -14,6 +14,9 @@ namespace ValmeLor
     {
         public static ScreenManager Manager;
 
+        public static int SCREEN_WIDTH = 800;
+        public static int SCREEN_HEIGHT = 480;
+
         private static bool m_HasInitialized;
 
         private readonly Stack<Screen> m_ScreenStack = new Stack<Screen>();

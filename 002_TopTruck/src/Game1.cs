@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using ValmeLor;
 using ValmeLor.Input;
 using ValmeLor.Gfx;
@@ -30,6 +29,7 @@ namespace TopTruck
         /// <summary>
         /// Defaults to true; the constructor reads the real trial state.
         /// </summary>
+        public static string APP_TITLE = "Top Truck";
         public static bool IS_TRIAL = true;
         public static Version CURRENT_VERSION;
 

@@ -20,6 +20,12 @@ namespace TopTruck
     /// </summary>
     class TruckWorld : PhysWorld
     {
+        /// <summary>Physics sub-steps a frame for each kind of truck.</summary>
+        public static class TruckType
+        {
+            public const int Standard = 2;
+        }
+
         #region Level Skills
 
         public Screens.ScreenLevel      m_Screen;

@@ -1,8 +1,5 @@
 using System;
 using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
 
 using Microsoft.Devices;
 using Microsoft.Xna.Framework;
@@ -15,7 +12,6 @@ using Microsoft.Xna.Framework.Media;
 
 using ValmeLor.Assets;
 
-using MessageBox = System.Windows.MessageBox;
 
 namespace ValmeLor.Audio
 {

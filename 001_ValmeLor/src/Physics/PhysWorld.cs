@@ -84,7 +84,7 @@ namespace ValmeLor.Physics
         /// the constructors return null, and StepWorld throws. Calling it again replaces the world
         /// without destroying bodies in the old one. It always returns true.
         /// </summary>
-        public bool InitializePhysics(int updateRate, float stepRate, int positionIterators, int velocityIterators)
+        public virtual bool InitializePhysics(int updateRate, float stepRate, int positionIterators, int velocityIterators)
         {
             // The second argument is the library's sleep flag, so bodies are never allowed to
             // sleep.
@@ -153,7 +153,7 @@ namespace ValmeLor.Physics
         /// Entities update once per call, before the physics sub-steps. Dead entities are removed
         /// only after every sub-step has finished. It always returns true.
         /// </summary>
-        public bool StepWorld(float dTime)
+        public virtual bool StepWorld(float dTime)
         {
             #region Update Entities
             foreach (Entity ent in m_Entities)

@@ -4,7 +4,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace ValmeLor.Utility
 {
-	public class Maths
+	public static class Maths
 	{
 		/**
 		 * @param degree to convert
@@ -88,7 +88,7 @@ namespace ValmeLor.Utility
 		/// <summary>
 		/// rect is passed by value, so the caller's copy is untouched. A negative size shrinks it.
 		/// </summary>
-		public static Rectangle ExpandRectangle(Rectangle rect, int size)
+		public static Rectangle ExpandRectangle(this Rectangle rect, int size)
 		{
 			rect.X -= size;
 			rect.Y -= size;

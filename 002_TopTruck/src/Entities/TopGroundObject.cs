@@ -2,11 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using ValmeLor.Physics;
-using ValmeLor.Anim;
 using ValmeLor.Audio;
-using ValmeLor.Data;
 using ValmeLor.Gfx;
-using ValmeLor.Util;
 
 using Box2D.XNA;
 

@@ -76,7 +76,7 @@ namespace TopTruck.Screens
             btn_Reset2.GetNode().m_Position = m_MenuPosition + new Vector2(-155.0f, 55.0f);
             
 
-            txt_Time = GraphicsManager.Manager.CreateText(Utility.Maths.TimeStringFromMilliseconds(time));
+            txt_Time = GraphicsManager.Manager.CreateText(ValmeLor.Utility.Maths.TimeStringFromMilliseconds(time));
             txt_Time.m_Position = m_MenuPosition + new Vector2(0.0f, -30.0f);
             txt_Time.m_OutlineDetail = 2;
             txt_Time.m_Scale = 0.75f;
@@ -233,7 +233,7 @@ namespace TopTruck.Screens
             // In trial mode, levels after 4 show a purchase prompt instead of loading.
             if (Game1.IS_TRIAL && m_Level >= 4)
             {
-                OS.OSControls.BuyGamePrompt("Top Truck - Trial Mode",
+                ValmeLor.OS.OSControls.BuyGamePrompt("Top Truck - Trial Mode",
                 "Futher levels are locked in the Trial Mode.\nWould you like to buy Top Truck now to be able to play them?");
             }
             else

@@ -138,6 +138,12 @@ namespace TopTruck.Screens
             ReturnScreen();
         }
 
+        public override bool NodeListRequest(out List<IDrawableNode> nodes)
+        {
+            nodes = null;
+            return false;
+        }
+
         void OnButtonPress(object sender, ButtonPressArgs e)
         {
             // Only the active controller's back press is handled, and only on press, not release.

@@ -229,6 +229,12 @@ namespace TopTruck.Screens
             ReturnScreen();
         }
 
+        public override bool NodeListRequest(out List<IDrawableNode> nodes)
+        {
+            nodes = null;
+            return false;
+        }
+
         void OnButtonPress(object sender, ButtonPressArgs e)
         {
             if (e.Pressed && e.Button == Buttons.A)

@@ -76,7 +76,7 @@ namespace ValmeLor.Gfx._3D
                 {
                     m_CurrentView = Matrix.CreateLookAt(m_Position, m_LookAt, m_UpVec);
                 }
-                else if (calc == ViewMatrixCalculation.INCREMENTAL)
+                else if (calc == ViewMatrixCalculation.ROTATION)
                 {
                     var up = m_UpVec;
                     var look = m_LookVec;

@@ -1,0 +1,100 @@
+using System;
+using System.Collections.Generic;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using ValmeLor;
+using ValmeLor.Input;
+using ValmeLor.Storage;
+using Xunit;
+
+namespace TopTruck.Tests
+{
+    /// <summary>
+    /// One game for all tests (its managers are singletons), started from a clean save and run
+    /// frame by frame from the splash to the title screen in a real window (under Xvfb).
+    /// </summary>
+    public class GameFixture : IDisposable
+    {
+        public readonly Game1 Game;
+        public readonly TestInput Input;
+        public readonly List<Type> TopScreens = new List<Type>();
+
+        public GameFixture()
+        {
+            Game = new Game1();
+            StorageManager.DeleteAllData("confirmDelete");
+            ((GraphicsDeviceManager)Game.Services.GetService(typeof(IGraphicsDeviceManager))).PreferMultiSampling = false;
+            Input = new TestInput();
+            InputManager.Manager = Input;
+            Game.RunOneFrame();
+            for (int i = 0; i < 300 && !(Top is Screens.ScreenTitle); i++)
+            {
+                Game.Tick();
+                if (TopScreens.Count == 0 || TopScreens[TopScreens.Count - 1] != Top.GetType())
+                    TopScreens.Add(Top.GetType());
+            }
+        }
+
+        public Screen Top
+        {
+            get
+            {
+                var stack = (Stack<Screen>)typeof(ScreenManager).GetField("m_ScreenStack", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .GetValue(ScreenManager.Manager);
+                return stack.Peek();
+            }
+        }
+
+        public void Frames(int count)
+        {
+            for (int i = 0; i < count; i++)
+                Game.Tick();
+        }
+
+        /// <summary>Leaves screens until the title is on top again.</summary>
+        public void BackToTitle()
+        {
+            while (!(Top is Screens.ScreenTitle))
+                ScreenManager.Manager.UnRegisterScreen(Top);
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    [CollectionDefinition("Game")]
+    public class GameCollection : ICollectionFixture<GameFixture>
+    {
+    }
+
+    /// <summary>Raises the input manager's events as the touch panel and the pads would.</summary>
+    public class TestInput : InputManager
+    {
+        public void Tap(float x, float y)
+        {
+            OnTap(new TapEventArgs { posX = x, posY = y });
+        }
+
+        public void Drag(float startX, float startY, float endX, float endY)
+        {
+            OnFreeDrag(new DragEventArgs { startX = startX, startY = startY, endX = endX, endY = endY });
+        }
+
+        public void Button(Buttons button, bool pressed, int controller = 0)
+        {
+            OnButtonPress(new ButtonPressArgs { Button = button, Pressed = pressed, Controller = controller });
+        }
+
+        public void Sticks(float leftX, int controller)
+        {
+            OnThumbStickMove(new StickEventArgs { LeftX = leftX, Controller = controller });
+        }
+
+        public void Triggers(float left, float right, int controller)
+        {
+            OnShoulderPadMove(new ShoulderPadEventArgs { LeftPad = left, RightPad = right, Controller = controller });
+        }
+    }
+}
