@@ -55,6 +55,7 @@ namespace TopTruck
         List<Sprite>             m_Stars                            = new List<Sprite>();
         List<Sprite>             m_LitStars                         = new List<Sprite>();
         bool                     m_Running                          = true;
+        bool                     m_TouchSteering;
         public bool Finished { set; get; }
         int                      m_InputTimer                       = 0;
         int                      m_TimeUntilInputAllowed            = 100;
@@ -465,8 +466,13 @@ namespace TopTruck
                 m_spriteGoButton.m_Color = new Color( m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent );
                 m_spriteStopButton.m_Color = new Color( m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent );
 
-                // Touch always steers truck 0, and it is sent 0 when nothing is pressed.
-                m_Trucks[0].SetDirection(targetDir);
+                // Touch steers truck 0 while the panel is touched, and sends it 0 once when let go,
+                // so a pad can drive truck 0 when the panel is not in use.
+                if( touchCollection.Count > 0 || m_TouchSteering )
+                {
+                    m_Trucks[0].SetDirection(targetDir);
+                }
+                m_TouchSteering = touchCollection.Count > 0;
             }
         }
 

@@ -36,6 +36,7 @@ namespace ValmeLor.Input
 
 		private static bool m_HasInitialized;
 		private TouchCollection m_TouchState;
+		private readonly GamePadState[] m_PadStates = new GamePadState[4];
 		public static int CURRENT_CONTROLLER = 0;
 		private readonly Accelerometer m_Accelerometer;
 
@@ -161,6 +162,23 @@ namespace ValmeLor.Input
 						if (_DragCompleteHandler != null) _DragCompleteHandler(this, new EventArgs());
 						break;
 				}
+			}
+
+			// Each pad raises its button changes, then its sticks and triggers while it is connected.
+			for (int pad = 0; pad < m_PadStates.Length; pad++)
+			{
+				GamePadState state = GamePad.GetState((PlayerIndex)pad);
+				GamePadState last = m_PadStates[pad];
+				m_PadStates[pad] = state;
+				foreach (Buttons button in Enum.GetValues(typeof(Buttons)))
+				{
+					if (state.IsButtonDown(button) != last.IsButtonDown(button))
+						OnButtonPress(new ButtonPressArgs {Controller = pad, Button = button, Pressed = state.IsButtonDown(button)});
+				}
+				if (!state.IsConnected) continue;
+				OnThumbStickMove(new StickEventArgs {Controller = pad, LeftX = state.ThumbSticks.Left.X, LeftY = state.ThumbSticks.Left.Y,
+				                                     RightX = state.ThumbSticks.Right.X, RightY = state.ThumbSticks.Right.Y});
+				OnShoulderPadMove(new ShoulderPadEventArgs {Controller = pad, LeftPad = state.Triggers.Left, RightPad = state.Triggers.Right});
 			}
 		}
 
