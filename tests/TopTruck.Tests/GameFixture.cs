@@ -98,3 +98,18 @@ namespace TopTruck.Tests
         }
     }
 }
+namespace TopTruck.Tests
+{
+    public static class Touch
+    {
+        static readonly System.Reflection.MethodInfo AddEvent = typeof(Microsoft.Xna.Framework.Input.Touch.TouchPanel).GetMethod("AddEvent",
+            System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static, null,
+            new[] { typeof(int), typeof(Microsoft.Xna.Framework.Input.Touch.TouchLocationState), typeof(Microsoft.Xna.Framework.Vector2) }, null);
+
+        /// <summary>Puts a finger on the touch panel (Pressed) or lifts it (Released).</summary>
+        public static void Panel(float x, float y, Microsoft.Xna.Framework.Input.Touch.TouchLocationState state)
+        {
+            AddEvent.Invoke(null, new object[] { 1, state, new Microsoft.Xna.Framework.Vector2(x, y) });
+        }
+    }
+}
