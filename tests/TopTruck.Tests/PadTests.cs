@@ -1,0 +1,120 @@
+using System;
+using System.Linq;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
+using TopTruck.Screens;
+using ValmeLor;
+using ValmeLor.Input;
+using ValmeLor.Storage;
+using Xunit;
+
+namespace TopTruck.Tests
+{
+    [Collection("Game")]
+    public class PadTests : IDisposable
+    {
+        readonly GameFixture m_Game;
+
+        public PadTests(GameFixture game)
+        {
+            m_Game = game;
+            game.BackToTitle();
+            StorageManager.DeleteAllData("confirmDelete");
+        }
+
+        public void Dispose()
+        {
+            m_Game.BackToTitle();
+            foreach (SignedInGamer gamer in Gamer.SignedInGamers.ToArray())
+                SignedInGamer.SignOutForTest(gamer);
+            Game1.MULTIPLAYER_SESSION = false;
+            Game1.MULTIPLAYER_GAMERS = new SignedInGamer[4];
+            InputManager.CURRENT_CONTROLLER = 0;
+        }
+
+        void Press(Buttons button, int controller = 0)
+        {
+            m_Game.Input.Button(button, true, controller);
+            m_Game.Input.Button(button, false, controller);
+        }
+
+        [Fact]
+        public void AOnTheTitleOpensPackSelectForThatPad()
+        {
+            Press(Buttons.A, 2);
+            Assert.IsType<ScreenPackSelect>(m_Game.Top);
+            Assert.Equal(2, InputManager.CURRENT_CONTROLLER);
+            Assert.False(Game1.MULTIPLAYER_SESSION);
+        }
+
+        [Fact]
+        public void MultiplayerStartsWithTwoSignedInPlayersEachDrivingATruckWithItsTriggers()
+        {
+            Press(Buttons.X);
+            Assert.IsType<ScreenMultiplayerJoin>(m_Game.Top);
+            Press(Buttons.A);
+            Press(Buttons.Start);
+            Assert.IsType<ScreenMultiplayerJoin>(m_Game.Top);
+            Press(Buttons.A, 1);
+            Press(Buttons.Start);
+            Assert.IsType<ScreenPackSelect>(m_Game.Top);
+            Assert.True(Game1.MULTIPLAYER_SESSION);
+
+            var level = new ScreenLevel(1, 0, false);
+            ScreenManager.Manager.RegisterScreen(level);
+            TruckWorld world = Peek.World(level);
+            var trucks = Peek.Trucks(world);
+            Assert.NotNull(trucks[0]);
+            Assert.NotNull(trucks[1]);
+            Assert.Null(trucks[2]);
+            m_Game.Frames(20);
+            float start0 = trucks[0].GetPosition().X, start1 = trucks[1].GetPosition().X;
+
+            for (int i = 0; i < 60; i++)
+            {
+                m_Game.Input.Triggers(0, 1, 1);
+                m_Game.Frames(1);
+            }
+            Assert.True(trucks[1].GetPosition().X > start1 + 2f);
+            Assert.InRange(trucks[0].GetPosition().X, start0 - 0.5f, start0 + 0.5f);
+
+            for (int i = 0; i < 60; i++)
+            {
+                m_Game.Input.Triggers(0, 1, 0);
+                m_Game.Frames(1);
+            }
+            Assert.True(trucks[0].GetPosition().X > start0 + 2f);
+        }
+
+        [Fact]
+        public void InALevelXResetsYTogglesThePhysicsViewAndStartPauses()
+        {
+            var level = new ScreenLevel(1, 0, false);
+            ScreenManager.Manager.RegisterScreen(level);
+            TruckWorld world = Peek.World(level);
+            m_Game.Frames(10);
+            float start = world.GetTruckPosition().X;
+            for (int i = 0; i < 40; i++)
+            {
+                m_Game.Input.Triggers(0, 1, 0);
+                m_Game.Frames(1);
+            }
+            Assert.True(world.GetTruckPosition().X > start + 2f);
+
+            m_Game.Input.Triggers(0, 0, 0);
+            Press(Buttons.X);
+            m_Game.Frames(2);
+            Assert.InRange(world.GetTruckPosition().X, start - 0.5f, start + 0.5f);
+
+            Press(Buttons.Y);
+            Assert.True(Peek.Field<bool>(level, "drawingDebugWorld"));
+            m_Game.Frames(2);
+            Press(Buttons.Y);
+            Assert.False(Peek.Field<bool>(level, "drawingDebugWorld"));
+
+            Press(Buttons.Start);
+            Assert.IsType<ScreenPause>(m_Game.Top);
+        }
+    }
+}
