@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using System.Threading;
 
 [assembly: InternalsVisibleTo("TopTruck.Tests")]
+[assembly: InternalsVisibleTo("ValmeLor.Tests")]
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
