@@ -36,11 +36,12 @@ namespace ValmeLor.Gfx.Particles
 				// dTime is truncated to whole units before it is added.
 				m_TimeAlive += (long) dTime;
 
-				// The frame on which a particle expires does not move it. The sprite is hidden on
-				// the next Update call.
+				// The frame on which a particle expires does not move it, and hides its sprite: the
+				// emitter drops the particle straight after this call.
 				if (m_TimeAlive > m_Timeout)
 				{
 					m_Expired = true;
+					m_Texture.SetVisible(false);
 					return;
 				}
 
