@@ -132,6 +132,12 @@ def silence(asset, seconds=0.1, rate=22050):
     xnb(os.path.join(OUT, asset + ".xnb"), [XNA + ".Content.SoundEffectReader"], body)
 
 
+def song(path, ogg, duration_ms):
+    """A Song that streams the .ogg file beside it (the engine tests' MusicFile asset)."""
+    body = uleb(1) + xstr(ogg) + uleb(2) + struct.pack("<i", duration_ms)
+    xnb(path, [XNA + ".Content.SongReader", XNA + ".Content.Int32Reader"], body)
+
+
 def main_sprites():
     s = {}
     # Full-screen backgrounds: drawn at scale 0.75, so 1067x640 fills 800x480.
@@ -230,5 +236,7 @@ if __name__ == "__main__":
     sprite_font("xeron", 16, 22, 26)
     sprite_sheet("preloaderSprite", {"splash_screen": (200, 120), "game_loading": (100, 100)}, 256)
     sprite_sheet("spriteXML", main_sprites(), 4096)
+    # testSong.ogg beside it is 0.2 s of silence encoded by oggenc (vorbis-tools).
+    song(os.path.join(HERE, "..", "tests", "ValmeLor.Tests", "Data", "testSong.xnb"), "testSong.ogg", 200)
     for sfx in ["sfx/carCrush", "sfx/hutCrush", "sfx/iceCrush", "sfx/pickup", "sfx/pickupBad", "sfx/yeah_2", "bgm/bgmusic1"]:
         silence(sfx, 1.0 if sfx.startswith("bgm") else 0.1)

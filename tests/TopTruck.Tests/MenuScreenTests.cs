@@ -42,6 +42,22 @@ namespace TopTruck.Tests
         }
 
         [Fact]
+        public void TheTitleAsksForARatingEveryFewLaunches()
+        {
+            StorageManager.StoreData("reviewAsks", 1);
+            ScreenManager.Manager.RegisterScreen(new ScreenTitle());
+            Assert.Equal(2, StorageManager.GetData("reviewAsks"));
+            Assert.DoesNotContain("Are you enjoying", m_Console.ToString());
+            ScreenManager.Manager.UnRegisterScreen(m_Game.Top);
+
+            StorageManager.StoreData("reviewAsks", 3);
+            ScreenManager.Manager.RegisterScreen(new ScreenTitle());
+            Assert.Equal(0, StorageManager.GetData("reviewAsks"));
+            Assert.Contains("Are you enjoying", m_Console.ToString());
+            ScreenManager.Manager.UnRegisterScreen(m_Game.Top);
+        }
+
+        [Fact]
         public void SettingsStoreTheControlAndVolumesOnLeaving()
         {
             m_Game.Input.Tap(100, 420);

@@ -1,0 +1,91 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using ValmeLor.Gfx;
+using ValmeLor.Gfx._3D;
+using Xunit;
+
+namespace ValmeLor.Tests
+{
+    [Collection("Engine")]
+    public class SceneTests
+    {
+        readonly EngineFixture m_Engine;
+
+        public SceneTests(EngineFixture engine)
+        {
+            m_Engine = engine;
+            engine.ClearScreens();
+        }
+
+        /// <summary>A one-triangle model built in code: no model asset is served here.</summary>
+        Model Triangle()
+        {
+            GraphicsDevice device = m_Engine.Game.GraphicsDevice;
+            var vertices = new VertexBuffer(device, typeof(VertexPositionColor), 3, BufferUsage.None);
+            vertices.SetData(new[] { new VertexPositionColor(new Vector3(-1, -1, 0), Color.Red), new VertexPositionColor(new Vector3(0, 1, 0), Color.Red),
+                                     new VertexPositionColor(new Vector3(1, -1, 0), Color.Red) });
+            var indices = new IndexBuffer(device, IndexElementSize.SixteenBits, 3, BufferUsage.None);
+            indices.SetData(new short[] { 0, 1, 2 });
+            var part = new ModelMeshPart { VertexBuffer = vertices, IndexBuffer = indices, NumVertices = 3, PrimitiveCount = 1 };
+            var mesh = new ModelMesh(device, new List<ModelMeshPart> { part });
+            part.Effect = new BasicEffect(device) { VertexColorEnabled = true };
+            var bone = new ModelBone { Transform = Matrix.Identity, Index = 0 };
+            mesh.ParentBone = bone;
+            var model = new Model(device, new List<ModelBone> { bone }, new List<ModelMesh> { mesh });
+            model.Root = bone;
+            return model;
+        }
+
+        [Fact]
+        public void TheSceneDrawsItsBoxWithTheCamerasLookAtAndRotation()
+        {
+            var screen = new ProbeScreen();
+            ScreenManager.Manager.RegisterScreen(screen);
+            screen.SceneGraph.ViewCalculation = ViewMatrixCalculation.LOOKAT;
+            screen.SceneGraph.Add3DNode(GraphicsManager.Manager.CreateBoxNode(1, 1, 1));
+            screen.SceneGraph.SetCameraPosition(new Vector3(0, 0, 5));
+            screen.SceneGraph.SetCameraLookAt(Vector3.Zero);
+            m_Engine.Frames(1);
+            Assert.NotEqual(Color.Black, m_Engine.Pixel(400, 240));
+            Assert.Equal(Color.Black, m_Engine.Pixel(5, 5));
+
+            // Turned half round, the camera looks away from the box.
+            screen.SceneGraph.ViewCalculation = ViewMatrixCalculation.ROTATION;
+            screen.SceneGraph.SetCameraRotation(new Vector3(0, MathHelper.Pi, 0));
+            m_Engine.Frames(1);
+            Assert.Equal(Color.Black, m_Engine.Pixel(400, 240));
+            screen.SceneGraph.SetCameraRotation(Vector3.Zero);
+            m_Engine.Frames(1);
+            Assert.NotEqual(Color.Black, m_Engine.Pixel(400, 240));
+        }
+
+        [Fact]
+        public void AModelNodeIsDrawnWhereItIsPlaced()
+        {
+            var screen = new ProbeScreen();
+            ScreenManager.Manager.RegisterScreen(screen);
+            var node = new ModelNode(Triangle(), m_Engine.Game.GraphicsDevice);
+            screen.SceneGraph.ViewCalculation = ViewMatrixCalculation.LOOKAT;
+            screen.SceneGraph.Add3DNode(node);
+            screen.SceneGraph.SetCameraPosition(new Vector3(0, 0, 5));
+            screen.SceneGraph.SetCameraLookAt(Vector3.Zero);
+            m_Engine.Frames(1);
+            Assert.Equal(Color.Red, m_Engine.Pixel(400, 240));
+
+            node.Position = new Vector3(10, 0, 0);
+            m_Engine.Frames(1);
+            Assert.Equal(Color.Black, m_Engine.Pixel(400, 240));
+        }
+
+        [Fact]
+        public void TheWorldStepsItsSpaceTwiceAnUpdate()
+        {
+            var world = new Phys._3D.World(new Scene());
+            world.Update(33);
+            var space = (BEPUphysics.Space)typeof(Phys._3D.World).GetField("m_PhysicsWorld", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(world);
+            Assert.Equal(2, space.Updates);
+        }
+    }
+}
