@@ -97,6 +97,28 @@ namespace Box2D.XNA
         protected const float AngularSlop = 2f / 180f * MathHelper.Pi;
         protected const float MaxCorrection = 0.2f;
 
+        /// <summary>
+        /// Drives the joint's free row toward the motor speed within the motor's impulse, then
+        /// keeps its value (angle or translation) inside the limits by pushing only outwards.
+        /// </summary>
+        protected void SolveMotorAndLimit(Row row, bool motor, float speed, float maxImpulse, ref float motorImpulse,
+                                          bool limit, float value, float lower, float upper, ref float limitImpulse)
+        {
+            if (motor)
+                SolveRow(_bodyA, _bodyB, row, speed, ref motorImpulse, -maxImpulse, maxImpulse);
+            if (!limit)
+                return;
+            if (value <= lower)
+                SolveRow(_bodyA, _bodyB, row, 0, ref limitImpulse, 0, float.MaxValue);
+            else if (value >= upper)
+                SolveRow(_bodyA, _bodyB, row, 0, ref limitImpulse, float.MinValue, 0);
+            else
+            {
+                row.Apply(_bodyA, _bodyB, -limitImpulse);
+                limitImpulse = 0;
+            }
+        }
+
         /// <summary>Solves a 1D row toward target velocity, clamping the total impulse.</summary>
         protected static void SolveRow(Body a, Body b, Row row, float target, ref float total, float min, float max)
         {
@@ -225,24 +247,8 @@ namespace Box2D.XNA
 
         internal override void SolveVelocity(float dt)
         {
-            if (m_EnableMotor)
-            {
-                float max = m_MaxMotorTorque * dt;
-                SolveRow(_bodyA, _bodyB, m_RowAngle, m_MotorSpeed, ref m_MotorImpulse, -max, max);
-            }
-            if (m_EnableLimit)
-            {
-                float angle = Angle;
-                if (angle <= m_Lower)
-                    SolveRow(_bodyA, _bodyB, m_RowAngle, 0, ref m_LimitImpulse, 0, float.MaxValue);
-                else if (angle >= m_Upper)
-                    SolveRow(_bodyA, _bodyB, m_RowAngle, 0, ref m_LimitImpulse, float.MinValue, 0);
-                else
-                {
-                    m_RowAngle.Apply(_bodyA, _bodyB, -m_LimitImpulse);
-                    m_LimitImpulse = 0;
-                }
-            }
+            SolveMotorAndLimit(m_RowAngle, m_EnableMotor, m_MotorSpeed, m_MaxMotorTorque * dt, ref m_MotorImpulse,
+                               m_EnableLimit, m_EnableLimit ? Angle : 0, m_Lower, m_Upper, ref m_LimitImpulse);
             SolveRow(_bodyA, _bodyB, m_RowX, 0, ref m_ImpulseX, float.MinValue, float.MaxValue);
             SolveRow(_bodyA, _bodyB, m_RowY, 0, ref m_ImpulseY, float.MinValue, float.MaxValue);
         }
@@ -344,24 +350,8 @@ namespace Box2D.XNA
 
         internal override void SolveVelocity(float dt)
         {
-            if (m_EnableMotor)
-            {
-                float max = m_MaxMotorForce * dt;
-                SolveRow(_bodyA, _bodyB, m_RowAxis, m_MotorSpeed, ref m_MotorImpulse, -max, max);
-            }
-            if (m_EnableLimit)
-            {
-                float translation = GetJointTranslation();
-                if (translation <= m_Lower)
-                    SolveRow(_bodyA, _bodyB, m_RowAxis, 0, ref m_LimitImpulse, 0, float.MaxValue);
-                else if (translation >= m_Upper)
-                    SolveRow(_bodyA, _bodyB, m_RowAxis, 0, ref m_LimitImpulse, float.MinValue, 0);
-                else
-                {
-                    m_RowAxis.Apply(_bodyA, _bodyB, -m_LimitImpulse);
-                    m_LimitImpulse = 0;
-                }
-            }
+            SolveMotorAndLimit(m_RowAxis, m_EnableMotor, m_MotorSpeed, m_MaxMotorForce * dt, ref m_MotorImpulse,
+                               m_EnableLimit, m_EnableLimit ? GetJointTranslation() : 0, m_Lower, m_Upper, ref m_LimitImpulse);
             SolveRow(_bodyA, _bodyB, m_RowPerp, 0, ref m_PerpImpulse, float.MinValue, float.MaxValue);
             SolveRow(_bodyA, _bodyB, m_RowAngle, 0, ref m_AngleImpulse, float.MinValue, float.MaxValue);
         }
