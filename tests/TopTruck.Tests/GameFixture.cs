@@ -52,6 +52,14 @@ namespace TopTruck.Tests
                 Game.Tick();
         }
 
+        /// <summary>Opens a level without the opening pan, as the level grid would, and gives its world.</summary>
+        internal TruckWorld OpenLevel(out Screens.ScreenLevel level)
+        {
+            level = new Screens.ScreenLevel(1, 0, false);
+            ScreenManager.Manager.RegisterScreen(level);
+            return Peek.World(level);
+        }
+
         /// <summary>Leaves screens until the title is on top again.</summary>
         public void BackToTitle()
         {

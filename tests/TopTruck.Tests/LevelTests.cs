@@ -81,14 +81,13 @@ namespace TopTruck.Tests
         [Fact]
         public void HoldingTheRightHalfDrivesToTheFinishWhereTimeAndStarsAreSaved()
         {
-            var level = new ScreenLevel(1, 0, false);
-            ScreenManager.Manager.RegisterScreen(level);
+            TruckWorld world = m_Game.OpenLevel(out ScreenLevel level);
             Touch.Panel(700, 240, TouchLocationState.Pressed);
             for (int i = 0; i < 600 && !(m_Game.Top is ScreenLevelEnd); i++)
                 m_Game.Frames(1);
 
             Assert.IsType<ScreenLevelEnd>(m_Game.Top);
-            Assert.True(Peek.World(level).Finished);
+            Assert.True(world.Finished);
             Touch.Panel(700, 240, TouchLocationState.Released);
 
             // The results slide in; "next" saves the record and opens the next level.
@@ -102,9 +101,7 @@ namespace TopTruck.Tests
         [Fact]
         public void TheLeftHalfBrakesAndReverses()
         {
-            var level = new ScreenLevel(1, 0, false);
-            ScreenManager.Manager.RegisterScreen(level);
-            TruckWorld world = Peek.World(level);
+            TruckWorld world = m_Game.OpenLevel(out ScreenLevel level);
             m_Game.Frames(20);
             float start = world.GetTruckPosition().X;
             Touch.Panel(100, 240, TouchLocationState.Pressed);
@@ -114,9 +111,7 @@ namespace TopTruck.Tests
 
         TruckWorld LevelWithCrowd(out TopTruckObject truck)
         {
-            var level = new ScreenLevel(1, 0, false);
-            ScreenManager.Manager.RegisterScreen(level);
-            TruckWorld world = Peek.World(level);
+            TruckWorld world = m_Game.OpenLevel(out ScreenLevel level);
             truck = Peek.Trucks(world)[0];
             world.m_CrowdRating = 0;
             return world;

@@ -61,9 +61,7 @@ namespace TopTruck.Tests
             Assert.IsType<ScreenPackSelect>(m_Game.Top);
             Assert.True(Game1.MULTIPLAYER_SESSION);
 
-            var level = new ScreenLevel(1, 0, false);
-            ScreenManager.Manager.RegisterScreen(level);
-            TruckWorld world = Peek.World(level);
+            TruckWorld world = m_Game.OpenLevel(out ScreenLevel level);
             var trucks = Peek.Trucks(world);
             Assert.NotNull(trucks[0]);
             Assert.NotNull(trucks[1]);
@@ -90,9 +88,7 @@ namespace TopTruck.Tests
         [Fact]
         public void InALevelXResetsYTogglesThePhysicsViewAndStartPauses()
         {
-            var level = new ScreenLevel(1, 0, false);
-            ScreenManager.Manager.RegisterScreen(level);
-            TruckWorld world = Peek.World(level);
+            TruckWorld world = m_Game.OpenLevel(out ScreenLevel level);
             m_Game.Frames(10);
             float start = world.GetTruckPosition().X;
             for (int i = 0; i < 40; i++)
