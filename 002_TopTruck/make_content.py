@@ -219,7 +219,7 @@ def level(pack, number):
         objects.append('    <object type="truckUnlock" truck="%s" x="%d" y="%d" zOrder="%d"/>' % (truck, hill + 300 + 120 * j, GROUND + 100, 50 + j))
     return "\n".join([
         "<level>",
-        '  <crowdometer star1="1" star2="3" star3="5" max="10" rate="0.02"/>',
+        '  <crowdometer star1="1" star2="2" star3="4" max="10" rate="0.02"/>',
         '  <bikeStart x="150" y="%d"/>' % (GROUND + 80),
         "  <collision>", "    <ground>"] + ['      <point x="%d" y="%d"/>' % pt for pt in ground] + [
         "    </ground>", "  </collision>", "  <objects>"] + objects + [
