@@ -159,7 +159,7 @@ namespace Box2D.XNA
                 for (int j = i + 1; j < fixtures.Count; j++)
                 {
                     Fixture fb = fixtures[j];
-                    if (!ShouldCollide(fa, fb) || !Overlap(fa, fb)) continue;
+                    if (!Overlap(fa, fb) || !ShouldCollide(fa, fb)) continue;
                     // A polygon is always A against a circle, so the normal runs from polygon to circle.
                     Fixture a = fa, b = fb;
                     if (a._shape is CircleShape && b._shape is PolygonShape) { a = fb; b = fa; }
