@@ -21,6 +21,7 @@ namespace ValmeLor
 
         private readonly Stack<Screen> m_ScreenStack = new Stack<Screen>();
         private static bool m_ShutDownPhase;
+        private bool m_BackWasDown;
 
         public static bool Active { get; set; }
 
@@ -141,10 +142,12 @@ namespace ValmeLor
                     Screen temp = m_ScreenStack.Peek();
                     if( temp != null ) 
                     {
-                        // Read on every frame, so holding Back calls OnBackButtonPress each frame
-                        // it stays down.
-                        if( GamePad.GetState(Microsoft.Xna.Framework.PlayerIndex.One).Buttons.Back == ButtonState.Pressed )
+                        // Pad one's Back (the phone's back key) calls OnBackButtonPress once, on the
+                        // frame it goes down; holding it does not repeat.
+                        bool backDown = GamePad.GetState(Microsoft.Xna.Framework.PlayerIndex.One).Buttons.Back == ButtonState.Pressed;
+                        if( backDown && !m_BackWasDown )
                             temp.OnBackButtonPress();
+                        m_BackWasDown = backDown;
 
                         return temp.Update( dTime );
                     }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using ValmeLor;
@@ -69,6 +70,69 @@ namespace TopTruck.Tests
 
         public void Dispose()
         {
+        }
+    }
+
+    /// <summary>
+    /// An SDL virtual game pad (SDL_JoystickAttachVirtual, in the SDL that MonoGame loads), so that
+    /// GamePad.GetState reports pad one connected. Its frames run as the game loop runs them: SDL's
+    /// events, then a tick.
+    /// </summary>
+    public sealed class VirtualPad : IDisposable
+    {
+        // SDL_GameControllerButton's numbering, which the virtual pad's mapping follows.
+        public const int BACK = 4;
+
+        delegate int AttachVirtual(int type, int axes, int buttons, int hats);
+        delegate int DetachVirtual(int index);
+        delegate IntPtr Open(int index);
+        delegate void Close(IntPtr joystick);
+        delegate int SetVirtualButton(IntPtr joystick, int button, byte value);
+
+        static readonly IntPtr SdlLibrary = (IntPtr)typeof(Game).Assembly.GetType("Sdl")
+            .GetField("NativeLibrary", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        readonly Game m_Game;
+        readonly int m_Index;
+        readonly IntPtr m_Joystick;
+
+        public VirtualPad(Game game)
+        {
+            m_Game = game;
+            m_Index = Sdl<AttachVirtual>("SDL_JoystickAttachVirtual")(1, 6, 15, 0);
+            m_Joystick = Sdl<Open>("SDL_JoystickOpen")(m_Index);
+            Frames(1);
+        }
+
+        static T Sdl<T>(string name)
+        {
+            return Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(SdlLibrary, name));
+        }
+
+        public void Frames(int count)
+        {
+            object platform = typeof(Game).GetField("Platform", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_Game);
+            MethodInfo events = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
+            for (int i = 0; i < count; i++)
+            {
+                events.Invoke(platform, null);
+                m_Game.Tick();
+            }
+        }
+
+        /// <summary>Holds a button down for the given frames, then lets it go for a frame.</summary>
+        public void Hold(int button, int frames)
+        {
+            Sdl<SetVirtualButton>("SDL_JoystickSetVirtualButton")(m_Joystick, button, 1);
+            Frames(frames);
+            Sdl<SetVirtualButton>("SDL_JoystickSetVirtualButton")(m_Joystick, button, 0);
+            Frames(1);
+        }
+
+        public void Dispose()
+        {
+            Sdl<Close>("SDL_JoystickClose")(m_Joystick);
+            Sdl<DetachVirtual>("SDL_JoystickDetachVirtual")(m_Index);
+            Frames(1);
         }
     }
 

@@ -112,5 +112,23 @@ namespace TopTruck.Tests
             Press(Buttons.Start);
             Assert.IsType<ScreenPause>(m_Game.Top);
         }
+
+        [Fact]
+        public void AHeldBackOnPadOneActsOnceOnTheScreenOnTop()
+        {
+            m_Game.Input.Tap(700, 420);
+            m_Game.Frames(2);
+            m_Game.Input.Tap(400, 240);
+            m_Game.Input.Tap(100, 130);
+            Assert.IsType<ScreenInstructions>(m_Game.Top);
+            using (var pad = new VirtualPad(m_Game.Game))
+            {
+                foreach (Type screen in new[] { typeof(ScreenLevel), typeof(ScreenPause), typeof(ScreenLevelSelect), typeof(ScreenPackSelect), typeof(ScreenTitle) })
+                {
+                    pad.Hold(VirtualPad.BACK, 10);
+                    Assert.IsType(screen, m_Game.Top);
+                }
+            }
+        }
     }
 }

@@ -165,6 +165,7 @@ namespace ValmeLor.Input
 			}
 
 			// Each pad raises its button changes, then its sticks and triggers while it is connected.
+			// Pad one's Back is left out: ScreenManager hands it to the top screen's OnBackButtonPress.
 			for (int pad = 0; pad < m_PadStates.Length; pad++)
 			{
 				GamePadState state = GamePad.GetState((PlayerIndex)pad);
@@ -172,7 +173,7 @@ namespace ValmeLor.Input
 				m_PadStates[pad] = state;
 				foreach (Buttons button in Enum.GetValues(typeof(Buttons)))
 				{
-					if (state.IsButtonDown(button) != last.IsButtonDown(button))
+					if (state.IsButtonDown(button) != last.IsButtonDown(button) && !(pad == 0 && button == Buttons.Back))
 						OnButtonPress(new ButtonPressArgs {Controller = pad, Button = button, Pressed = state.IsButtonDown(button)});
 				}
 				if (!state.IsConnected) continue;
