@@ -130,5 +130,24 @@ namespace TopTruck.Tests
                 }
             }
         }
+
+        [Fact]
+        public void StartSkipsTheFirstLevelsPanWithoutTheTutorialAndATapShowsIt()
+        {
+            var skipped = new ScreenLevel(0, 0, true);
+            ScreenManager.Manager.RegisterScreen(skipped);
+            m_Game.Frames(3);
+            Press(Buttons.Start);
+            m_Game.Frames(3);
+            Assert.Same(skipped, m_Game.Top);
+            Assert.False(Peek.Field<bool>(skipped, "m_Panning"));
+            Assert.False(Peek.Field<bool>(skipped, "m_ShowingTutorial"));
+
+            var tapped = new ScreenLevel(0, 0, true);
+            ScreenManager.Manager.RegisterScreen(tapped);
+            m_Game.Input.Tap(400, 300);
+            m_Game.Frames(3);
+            Assert.True(Peek.Field<bool>(tapped, "m_ShowingTutorial"));
+        }
     }
 }

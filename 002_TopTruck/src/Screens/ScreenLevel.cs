@@ -85,7 +85,7 @@ namespace TopTruck.Screens
         int m_ResetFlashTime = 0;
 
         // True if we've shown the tutorial and it is being shown. False if the tutorial has finished or if this level doesn't need a tutorial.
-        bool m_ShowingTutorial = true;
+        bool m_ShowingTutorial = false;
 
         // True if arrow's bouncing way is pointing up
         bool m_TutorialArrowUp = true;
