@@ -501,13 +501,26 @@ namespace TopTruck
             // After the 2.5 multiplier, the lean becomes -1.25 * LeftX. Full right on the stick
             // gives -1.25.
             float leanVal = (e.LeftX / -2.0f);
-            SetTruckLean( e.Controller, leanVal );
+            int truck = PadTruck( e.Controller );
+            if( truck >= 0 )
+                SetTruckLean( truck, leanVal );
         }
         void OnShoulderPress(object sender, ShoulderPadEventArgs e)
         {
+            int truck = PadTruck( e.Controller );
             // The direction is the left pad minus the right pad, so pressing both gives 0.
-            if ( m_Trucks[ e.Controller ] != null )
-                m_Trucks[e.Controller].SetDirection( (e.LeftPad - e.RightPad) );
+            if ( truck >= 0 && m_Trucks[ truck ] != null )
+                m_Trucks[truck].SetDirection( (e.LeftPad - e.RightPad) );
+        }
+        /// <summary>
+        /// The truck a pad drives: its own slot in multiplayer; in single player truck 0 for the pad
+        /// that started the game (InputManager.CURRENT_CONTROLLER), and none (-1) for any other pad.
+        /// </summary>
+        int PadTruck( int controller )
+        {
+            if( Game1.MULTIPLAYER_SESSION )
+                return controller;
+            return controller == InputManager.CURRENT_CONTROLLER ? 0 : -1;
         }
 
         #region Loading

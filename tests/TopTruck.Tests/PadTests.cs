@@ -149,5 +149,20 @@ namespace TopTruck.Tests
             m_Game.Frames(3);
             Assert.True(Peek.Field<bool>(tapped, "m_ShowingTutorial"));
         }
+
+        [Fact]
+        public void InSinglePlayerThePadThatPressedAOnTheTitleDrivesTheTruck()
+        {
+            Press(Buttons.A, 1);
+            TruckWorld world = m_Game.OpenLevel(out ScreenLevel level);
+            m_Game.Frames(10);
+            float start = world.GetTruckPosition().X;
+            for (int i = 0; i < 40; i++)
+            {
+                m_Game.Input.Triggers(0, 1, 1);
+                m_Game.Frames(1);
+            }
+            Assert.True(world.GetTruckPosition().X > start + 2f);
+        }
     }
 }
