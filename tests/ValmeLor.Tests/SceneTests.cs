@@ -80,6 +80,37 @@ namespace ValmeLor.Tests
         }
 
         [Fact]
+        public void ABoxNodeHasItsSizeAndIsTurnedScaledAndPlacedByItsProperties()
+        {
+            var screen = new ProbeScreen();
+            ScreenManager.Manager.RegisterScreen(screen);
+            BoxNode box = GraphicsManager.Manager.CreateBoxNode(4, 1, 1);
+            screen.SceneGraph.ViewCalculation = ViewMatrixCalculation.LOOKAT;
+            screen.SceneGraph.Add3DNode(box);
+            screen.SceneGraph.SetCameraPosition(new Vector3(0, 0, 5));
+            screen.SceneGraph.SetCameraLookAt(Vector3.Zero);
+            // 45 degrees of view over 480 pixels: x 600 looks 1.55 units right of the box's front
+            // face, y 140 0.78 units above it; a 2-unit cube would cover the second, not the first.
+            m_Engine.Frames(1);
+            Assert.NotEqual(Color.Black, m_Engine.Pixel(600, 240));
+            Assert.Equal(Color.Black, m_Engine.Pixel(400, 140));
+
+            box.Rotation = new Vector3(0, 0, MathHelper.PiOver2);
+            m_Engine.Frames(1);
+            Assert.Equal(Color.Black, m_Engine.Pixel(600, 240));
+            Assert.NotEqual(Color.Black, m_Engine.Pixel(400, 140));
+
+            box.Rotation = Vector3.Zero;
+            box.Scale = new Vector3(0.5f);
+            m_Engine.Frames(1);
+            Assert.Equal(Color.Black, m_Engine.Pixel(600, 240));
+            box.Position = new Vector3(3, 0, 0);
+            m_Engine.Frames(1);
+            Assert.Equal(Color.Black, m_Engine.Pixel(400, 240));
+            Assert.NotEqual(Color.Black, m_Engine.Pixel(765, 240));
+        }
+
+        [Fact]
         public void TheWorldStepsItsSpaceTwiceAnUpdate()
         {
             var world = new Phys._3D.World(new Scene());

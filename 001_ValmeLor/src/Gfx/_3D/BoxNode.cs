@@ -19,6 +19,7 @@ namespace ValmeLor.Gfx._3D
         private VertexPositionNormalTexture[] cubeVertices;
         private VertexBuffer m_VertexBuffer;
         private VertexDeclaration vertexDeclaration;
+        private readonly Vector3 m_HalfSize;
 
         /// <summary>
         ///   Method to construct the node
@@ -26,6 +27,7 @@ namespace ValmeLor.Gfx._3D
         public BoxNode(float width, float height, float depth, GraphicsDevice device)
         {
             Scale = new Vector3(1f, 1f, 1f);
+            m_HalfSize = new Vector3(width, height, depth) / 2f;
             m_GraphicsDevice = device;
             m_Effect = new BasicEffect(m_GraphicsDevice);
             // A high ambient term keeps faces lit from any angle; LightingEnabled below makes
@@ -88,10 +90,13 @@ namespace ValmeLor.Gfx._3D
         }
  
         /// <summary>
-        ///   Method to draw itself with absolute coordinates
+        ///   Method to draw itself with absolute coordinates: sized, scaled, turned and placed by its
+        ///   own properties, under the parent's matrix
         /// </summary>
         public void Draw(Matrix parentMatrix)
         {
+            m_Effect.World = Matrix.CreateScale(m_HalfSize * Scale) * Matrix.CreateFromYawPitchRoll(Rotation.Y, Rotation.X, Rotation.Z) *
+                             Matrix.CreateTranslation(Position) * parentMatrix;
             // The buffer is bound before each pass so the draw call reads this cube's vertices,
             // not whatever another node left on the device.
             m_GraphicsDevice.SetVertexBuffer(m_VertexBuffer);
@@ -99,9 +104,7 @@ namespace ValmeLor.Gfx._3D
             foreach (EffectPass pass in m_Effect.CurrentTechnique.Passes)
             {
                 pass.Apply();
-                // Twelve triangles from the start of the buffer consume all 36 vertices. The
-                // parentMatrix argument is not applied, so the cube uses whatever World matrix the
-                // effect holds.
+                // Twelve triangles from the start of the buffer consume all 36 vertices.
                 m_GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleList, 0, 12);
             }
         }
@@ -147,7 +150,7 @@ namespace ValmeLor.Gfx._3D
             cubeVertices = new VertexPositionNormalTexture[number_of_vertices];
 
             // Corners lie at plus or minus 1 on each axis, a 2-unit cube centred on the origin;
-            // the width, height and depth passed to the constructor are not used here.
+            // Draw scales it by half the width, height and depth.
             var topLeftFront = new Vector3(-1.0f, 1.0f, 1.0f);
             var bottomLeftFront = new Vector3(-1.0f, -1.0f, 1.0f);
             var topRightFront = new Vector3(1.0f, 1.0f, 1.0f);
