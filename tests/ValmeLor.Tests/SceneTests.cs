@@ -111,6 +111,21 @@ namespace ValmeLor.Tests
         }
 
         [Fact]
+        public void TheRotationCameraKeepsItsAxesAtRightAnglesWhenTurnedAboutSeveral()
+        {
+            var camera = new Camera();
+            camera.SetRotation(MathHelper.PiOver2, -MathHelper.PiOver4, 0.3f);
+            camera.ConstructViewMatrix(ViewMatrixCalculation.ROTATION);
+            Matrix view = camera.GetViewMatrix();
+            var right = new Vector3(view.M11, view.M21, view.M31);
+            var up = new Vector3(view.M12, view.M22, view.M32);
+            var look = new Vector3(view.M13, view.M23, view.M33);
+            Assert.Equal(0f, Vector3.Dot(right, up), 5);
+            Assert.Equal(0f, Vector3.Dot(right, look), 5);
+            Assert.Equal(0f, Vector3.Dot(up, look), 5);
+        }
+
+        [Fact]
         public void TheWorldStepsItsSpaceTwiceAnUpdate()
         {
             var world = new Phys._3D.World(new Scene());

@@ -82,17 +82,17 @@ namespace ValmeLor.Gfx._3D
                     var look = m_LookVec;
                     var right = m_RightVec;
 
-                    // Yaw, pitch, roll are each about the fixed base axes, not the already rotated
-                    // ones, and applied in that order.
+                    // Yaw, pitch, roll are applied in that order, each about the axes as the earlier
+                    // rotations left them, so the three stay at right angles.
                     var yRot = Matrix.CreateFromAxisAngle(m_UpVec, m_Yaw);
                     Vector3.Transform(ref look, ref yRot, out look);
                     Vector3.Transform(ref right, ref yRot, out right);
 
-                    var pitch = Matrix.CreateFromAxisAngle(m_RightVec, m_Pitch);
+                    var pitch = Matrix.CreateFromAxisAngle(right, m_Pitch);
                     Vector3.Transform(ref look, ref pitch, out look);
                     Vector3.Transform(ref up, ref pitch, out up);
 
-                    var roll = Matrix.CreateFromAxisAngle(m_LookVec, m_Roll);
+                    var roll = Matrix.CreateFromAxisAngle(look, m_Roll);
                     Vector3.Transform(ref right, ref roll, out right);
                     Vector3.Transform(ref up, ref roll, out up);
 
