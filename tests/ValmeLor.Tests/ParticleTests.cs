@@ -39,6 +39,17 @@ namespace ValmeLor.Tests
         }
 
         [Fact]
+        public void AFiredParticleIsDrawnWhereItStarts()
+        {
+            var nodes = new List<IDrawableNode>();
+            var emitter = new ParticleEmitter(new Vector2(100, 100), new Vector2(2, 0), Vector2.Zero, 50, 1, 100, "pixel");
+            emitter.NodeList = nodes;
+            emitter.FireParticles(2, false, 1);
+            Assert.Equal(2, nodes.Count);
+            Assert.All(nodes, node => Assert.Equal(new Vector2(100, 100), node.m_Position));
+        }
+
+        [Fact]
         public void SmokeRisesFadesAndIsDroppedWhenClear()
         {
             var smoke = new SmokeParticleEmitter(100, 100, "pixel");

@@ -21,6 +21,7 @@ namespace ValmeLor.Gfx.Particles
 			m_Velocity = velocity;
 			m_Timeout = timeAlive;
 			m_Texture = texture;
+			m_Texture.m_Position = position;
 			m_Gravity = gravity;
 		}
 
