@@ -39,6 +39,20 @@ namespace TopTruck.Tests
             m_Game.Input.Button(button, false, controller);
         }
 
+        /// <summary>Lets the truck settle, then holds the pad's right trigger and checks it drove on; gives where it stood.</summary>
+        float Drive(TruckWorld world, int controller)
+        {
+            m_Game.Frames(10);
+            float start = world.GetTruckPosition().X;
+            for (int i = 0; i < 40; i++)
+            {
+                m_Game.Input.Triggers(0, 1, controller);
+                m_Game.Frames(1);
+            }
+            Assert.True(world.GetTruckPosition().X > start + 2f);
+            return start;
+        }
+
         [Fact]
         public void AOnTheTitleOpensPackSelectForThatPad()
         {
@@ -89,14 +103,7 @@ namespace TopTruck.Tests
         public void InALevelXResetsYTogglesThePhysicsViewAndStartPauses()
         {
             TruckWorld world = m_Game.OpenLevel(out ScreenLevel level);
-            m_Game.Frames(10);
-            float start = world.GetTruckPosition().X;
-            for (int i = 0; i < 40; i++)
-            {
-                m_Game.Input.Triggers(0, 1, 0);
-                m_Game.Frames(1);
-            }
-            Assert.True(world.GetTruckPosition().X > start + 2f);
+            float start = Drive(world, 0);
 
             m_Game.Input.Triggers(0, 0, 0);
             Press(Buttons.X);
@@ -154,15 +161,7 @@ namespace TopTruck.Tests
         public void InSinglePlayerThePadThatPressedAOnTheTitleDrivesTheTruck()
         {
             Press(Buttons.A, 1);
-            TruckWorld world = m_Game.OpenLevel(out ScreenLevel level);
-            m_Game.Frames(10);
-            float start = world.GetTruckPosition().X;
-            for (int i = 0; i < 40; i++)
-            {
-                m_Game.Input.Triggers(0, 1, 1);
-                m_Game.Frames(1);
-            }
-            Assert.True(world.GetTruckPosition().X > start + 2f);
+            Drive(m_Game.OpenLevel(out ScreenLevel level), 1);
         }
     }
 }

@@ -38,25 +38,32 @@ namespace ValmeLor.Tests
             return model;
         }
 
-        [Fact]
-        public void TheSceneDrawsItsBoxWithTheCamerasLookAtAndRotation()
+        /// <summary>A screen whose scene holds the node, seen from 5 units in front of the origin.</summary>
+        Scene SceneLookingAt(I3DNode node)
         {
             var screen = new ProbeScreen();
             ScreenManager.Manager.RegisterScreen(screen);
             screen.SceneGraph.ViewCalculation = ViewMatrixCalculation.LOOKAT;
-            screen.SceneGraph.Add3DNode(GraphicsManager.Manager.CreateBoxNode(1, 1, 1));
+            screen.SceneGraph.Add3DNode(node);
             screen.SceneGraph.SetCameraPosition(new Vector3(0, 0, 5));
             screen.SceneGraph.SetCameraLookAt(Vector3.Zero);
             m_Engine.Frames(1);
+            return screen.SceneGraph;
+        }
+
+        [Fact]
+        public void TheSceneDrawsItsBoxWithTheCamerasLookAtAndRotation()
+        {
+            Scene scene = SceneLookingAt(GraphicsManager.Manager.CreateBoxNode(1, 1, 1));
             Assert.NotEqual(Color.Black, m_Engine.Pixel(400, 240));
             Assert.Equal(Color.Black, m_Engine.Pixel(5, 5));
 
             // Turned half round, the camera looks away from the box.
-            screen.SceneGraph.ViewCalculation = ViewMatrixCalculation.ROTATION;
-            screen.SceneGraph.SetCameraRotation(new Vector3(0, MathHelper.Pi, 0));
+            scene.ViewCalculation = ViewMatrixCalculation.ROTATION;
+            scene.SetCameraRotation(new Vector3(0, MathHelper.Pi, 0));
             m_Engine.Frames(1);
             Assert.Equal(Color.Black, m_Engine.Pixel(400, 240));
-            screen.SceneGraph.SetCameraRotation(Vector3.Zero);
+            scene.SetCameraRotation(Vector3.Zero);
             m_Engine.Frames(1);
             Assert.NotEqual(Color.Black, m_Engine.Pixel(400, 240));
         }
@@ -64,14 +71,8 @@ namespace ValmeLor.Tests
         [Fact]
         public void AModelNodeIsDrawnWhereItIsPlaced()
         {
-            var screen = new ProbeScreen();
-            ScreenManager.Manager.RegisterScreen(screen);
             var node = new ModelNode(Triangle(), m_Engine.Game.GraphicsDevice);
-            screen.SceneGraph.ViewCalculation = ViewMatrixCalculation.LOOKAT;
-            screen.SceneGraph.Add3DNode(node);
-            screen.SceneGraph.SetCameraPosition(new Vector3(0, 0, 5));
-            screen.SceneGraph.SetCameraLookAt(Vector3.Zero);
-            m_Engine.Frames(1);
+            SceneLookingAt(node);
             Assert.Equal(Color.Red, m_Engine.Pixel(400, 240));
 
             node.Position = new Vector3(10, 0, 0);
@@ -82,16 +83,10 @@ namespace ValmeLor.Tests
         [Fact]
         public void ABoxNodeHasItsSizeAndIsTurnedScaledAndPlacedByItsProperties()
         {
-            var screen = new ProbeScreen();
-            ScreenManager.Manager.RegisterScreen(screen);
             BoxNode box = GraphicsManager.Manager.CreateBoxNode(4, 1, 1);
-            screen.SceneGraph.ViewCalculation = ViewMatrixCalculation.LOOKAT;
-            screen.SceneGraph.Add3DNode(box);
-            screen.SceneGraph.SetCameraPosition(new Vector3(0, 0, 5));
-            screen.SceneGraph.SetCameraLookAt(Vector3.Zero);
+            SceneLookingAt(box);
             // 45 degrees of view over 480 pixels: x 600 looks 1.55 units right of the box's front
             // face, y 140 0.78 units above it; a 2-unit cube would cover the second, not the first.
-            m_Engine.Frames(1);
             Assert.NotEqual(Color.Black, m_Engine.Pixel(600, 240));
             Assert.Equal(Color.Black, m_Engine.Pixel(400, 140));
 
