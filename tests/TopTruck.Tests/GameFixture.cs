@@ -108,7 +108,7 @@ namespace TopTruck.Tests
             return Marshal.GetDelegateForFunctionPointer<T>(NativeLibrary.GetExport(SdlLibrary, name));
         }
 
-        public void Frames(int count)
+        void Frames(int count)
         {
             object platform = typeof(Game).GetField("Platform", BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance).GetValue(m_Game);
             MethodInfo events = platform.GetType().GetMethod("SdlRunLoop", BindingFlags.NonPublic | BindingFlags.Instance);
