@@ -86,9 +86,6 @@ namespace TopTruck
             // if accel, large buttons
             if( m_UsingAccelerometer )
             {
-                // Tilt only drives truck 0. This handler is only added in tilt mode.
-                InputManager.Manager._AccelerometerHandler += this.OnAccelerometerChanged;
-
                 if( m_ScreenNodeList != null )
                 {
                     m_spriteGoButton = GraphicsManager.Manager.CreateSprite( "go button" );
@@ -219,7 +216,8 @@ namespace TopTruck
         }
         public bool IsTruckFlipped()
         {
-            return m_Trucks[ 0 ].Flipped;
+            // In multiplayer slot 0 may have no gamer and so no truck.
+            return m_Trucks[ 0 ] != null && m_Trucks[ 0 ].Flipped;
         }
         /// <summary>
         /// Restarts the level in place. The static crush count and the crowd rating go back to
@@ -264,6 +262,9 @@ namespace TopTruck
             InputManager.Manager._FreeDragHandler += this.DragInput;
             InputManager.Manager._ShoulderMoveHandler += this.OnShoulderPress;
             InputManager.Manager._ThumbStickMoveHandler += this.OnStickMoved;
+            // Tilt only drives truck 0. This handler is only added in tilt mode.
+            if( m_UsingAccelerometer )
+                InputManager.Manager._AccelerometerHandler += this.OnAccelerometerChanged;
             m_spriteGoButton.SetVisible( true );
             m_spriteStopButton.SetVisible( true );
         }
@@ -272,6 +273,7 @@ namespace TopTruck
             InputManager.Manager._FreeDragHandler -= this.DragInput;
             InputManager.Manager._ShoulderMoveHandler -= this.OnShoulderPress;
             InputManager.Manager._ThumbStickMoveHandler -= this.OnStickMoved;
+            InputManager.Manager._AccelerometerHandler -= this.OnAccelerometerChanged;
             m_spriteGoButton.SetVisible( false );
             m_spriteStopButton.SetVisible( false );
         }
@@ -410,7 +412,7 @@ namespace TopTruck
                                 targetDir = 1f;
                             }
                         }
-                        else
+                        else if( m_spriteGoButton != null )
                         {
                             // buttons
                             Rectangle rectangle = m_spriteGoButton.GetBounds();
@@ -462,13 +464,16 @@ namespace TopTruck
                 }
 
                 // The same value goes in all four channels, so the buttons dim and turn
-                // translucent together.
-                m_spriteGoButton.m_Color = new Color( m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent );
-                m_spriteStopButton.m_Color = new Color( m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent );
+                // translucent together. A world whose screen gave no node list has no buttons.
+                if( m_spriteGoButton != null )
+                {
+                    m_spriteGoButton.m_Color = new Color( m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent );
+                    m_spriteStopButton.m_Color = new Color( m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent, m_ButtonAlphaCurrent );
+                }
 
                 // Touch steers truck 0 while the panel is touched, and sends it 0 once when let go,
                 // so a pad can drive truck 0 when the panel is not in use.
-                if( touchCollection.Count > 0 || m_TouchSteering )
+                if( ( touchCollection.Count > 0 || m_TouchSteering ) && m_Trucks[0] != null )
                 {
                     m_Trucks[0].SetDirection(targetDir);
                 }
@@ -536,7 +541,7 @@ namespace TopTruck
             TopCrushableObject.TOTAL_CRUSH_COUNT = 0;
 
             // Create the Xml reader
-            XmlReader xmlReader = FileHandler.loadXmlFile( "LevelXML/Stage" + ( pack + 1 ) + "_Level" + ( level + 1 ) + ".xml" );
+            using XmlReader xmlReader = FileHandler.loadXmlFile( "LevelXML/Stage" + ( pack + 1 ) + "_Level" + ( level + 1 ) + ".xml" );
             // If the reader is null,
             if( xmlReader == null ) { return false; /* Fail */ }
 

@@ -32,6 +32,9 @@ namespace TopTruck.Tests
         public static TopTruckObject[] Trucks(TruckWorld world) { return Field<TopTruckObject[]>(world, "m_Trucks"); }
 
         public static List<Entity> Entities(PhysWorld world) { return Field<List<Entity>>(world, "m_Entities"); }
+
+        /// <summary>How many handlers an event of the owner holds.</summary>
+        public static int Handlers(object owner, string name) { return Field<Delegate>(owner, name)?.GetInvocationList().Length ?? 0; }
     }
 
     [Collection("Game")]

@@ -100,6 +100,46 @@ namespace TopTruck.Tests
         }
 
         [Fact]
+        public void AMultiplayerGameWithoutPlayerOneRunsAndKeepsItsPlayersOnceStarted()
+        {
+            Press(Buttons.X);
+            Press(Buttons.A);
+            Press(Buttons.A, 1);
+            Press(Buttons.A, 2);
+            SignedInGamer.SignOutForTest(Gamer.SignedInGamers.First(g => g.PlayerIndex == PlayerIndex.One));
+            Press(Buttons.Start);
+            Assert.IsType<ScreenPackSelect>(m_Game.Top);
+
+            // The join screen is left, so a later sign-out no longer empties the game's slot.
+            SignedInGamer.SignOutForTest(Gamer.SignedInGamers.First(g => g.PlayerIndex == PlayerIndex.Two));
+            Assert.NotNull(Game1.MULTIPLAYER_GAMERS[1]);
+
+            TruckWorld world = m_Game.OpenLevel(out ScreenLevel level);
+            Assert.Null(Peek.Trucks(world)[0]);
+            Touch.Panel(700, 240, Microsoft.Xna.Framework.Input.Touch.TouchLocationState.Pressed);
+            m_Game.Frames(5);
+            Touch.Panel(700, 240, Microsoft.Xna.Framework.Input.Touch.TouchLocationState.Released);
+            m_Game.Frames(1);
+            Assert.Same(level, m_Game.Top);
+        }
+
+        [Fact]
+        public void PausingResumingAndLeavingALevelLeaveNoHandlersBehind()
+        {
+            int taps = Peek.Handlers(m_Game.Input, "_TapHandler");
+            m_Game.OpenLevel(out ScreenLevel level);
+            Assert.Equal(1, Peek.Handlers(m_Game.Input, "_AccelerometerHandler"));
+            Press(Buttons.Start);
+            Assert.IsType<ScreenPause>(m_Game.Top);
+            m_Game.Input.Tap(400, 300);
+            Assert.Same(level, m_Game.Top);
+
+            m_Game.BackToTitle();
+            Assert.Equal(taps, Peek.Handlers(m_Game.Input, "_TapHandler"));
+            Assert.Equal(0, Peek.Handlers(m_Game.Input, "_AccelerometerHandler"));
+        }
+
+        [Fact]
         public void InALevelXResetsYTogglesThePhysicsViewAndStartPauses()
         {
             TruckWorld world = m_Game.OpenLevel(out ScreenLevel level);

@@ -149,7 +149,7 @@ namespace TopTruck.Screens
         public override void OnRegistered()
         {
             InputManager.Manager._ButtonPressHandler += new ButtonPress(OnButtonPress);
-            // These handlers are static events, so they outlive the screen unless removed.
+            // These handlers are static events, so OnUnRegistered removes them again.
             SignedInGamer.SignedIn += SignedInGamer_SignedIn;
             SignedInGamer.SignedOut += SignedInGamer_SignedOut;
         }
@@ -173,6 +173,8 @@ namespace TopTruck.Screens
         public override void OnUnRegistered()
         {
             InputManager.Manager._ButtonPressHandler -= new ButtonPress(OnButtonPress);
+            SignedInGamer.SignedIn -= SignedInGamer_SignedIn;
+            SignedInGamer.SignedOut -= SignedInGamer_SignedOut;
         }
 
         public override bool OnPreDraw(SpriteBatch spriteBatch)

@@ -45,9 +45,6 @@ namespace TopTruck.Screens
             this.m_PauseInfo.m_Scale = 0.5f;
             this.m_PauseInfo.m_LayerDepth = 0.6f; //Set the text layer depth
             base.m_Nodes.Add(m_PauseInfo); //Add the text to the node list
-
-            //Register the touch screen handler
-            InputManager.Manager._TapHandler += OnTap;
         }
 
 
@@ -73,6 +70,8 @@ namespace TopTruck.Screens
         {
             //Add a button press handler
             InputManager.Manager._ButtonPressHandler += new ButtonPress(this.OnButtonPress);
+            //Register the touch screen handler
+            InputManager.Manager._TapHandler += OnTap;
         }
 
 
@@ -83,6 +82,7 @@ namespace TopTruck.Screens
         {
             //Remove the button press handler
             InputManager.Manager._ButtonPressHandler -= new ButtonPress(this.OnButtonPress);
+            InputManager.Manager._TapHandler -= OnTap;
         }
 
 
