@@ -413,7 +413,7 @@ namespace TopTruck
                 {
                     // The difference of two uniform randoms lies in (-1, 1) and clusters around 0,
                     // so sparkles favour the bar centre.
-                    int xPos = (int)((rnd.NextDouble() - rnd.NextDouble()) * this.m_Width);
+                    int xPos = (int)((rnd.NextDouble() - rnd.NextDouble()) * (this.m_Width / 2));
                     int yPos = (int)((rnd.NextDouble() - rnd.NextDouble()) * (this.m_spriteFill.GetBounds().Height / 2));
                     this.m_spriteFrostParticle.m_Position = new Vector2(m_XPos + xPos, m_YPos + yPos);
                     this.m_spriteFrostParticle.m_Scale = 0.1f;

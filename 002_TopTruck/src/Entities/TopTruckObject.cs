@@ -601,25 +601,23 @@ namespace TopTruck.Entities
         }
 
         /// <summary>
-        /// Puts the body back upright at its spawn position. The axles and wheels go to fixed
-        /// offsets from the body, and every velocity is zeroed so no speed or spin carries over
-        /// after the reset.
+        /// Puts the body back upright at its spawn position. The axles and wheels go to the
+        /// slanted spots ConstructFlippedEltatorTruck built them at, and every velocity is zeroed
+        /// so no speed or spin carries over after the reset.
         /// </summary>
         void Teleport(float x, float y)
         {
             m_physBody.SetTransform(
                 new Vector2(PhysWorld.PTM(x), PhysWorld.PTM(y)), 0);
-            m_physWheelA.SetTransform(
-                m_physBody.GetWorldCenter() + new Vector2(PhysWorld.PTM(WHEELA_POSX), PhysWorld.PTM(WHEEL_POSY)), 0);
-            m_physWheelB.SetTransform(
-                m_physBody.GetWorldCenter() + new Vector2(PhysWorld.PTM(WHEELB_POSX), PhysWorld.PTM(WHEEL_POSY)), 0);
 
-            // Each axle is placed at the same point as its wheel, not at the slanted spot used
-            // when the truck was built.
-            m_physAxelA.SetTransform(
-                m_physBody.GetWorldCenter() + new Vector2(PhysWorld.PTM(WHEELA_POSX), PhysWorld.PTM(WHEEL_POSY)), 0);
-            m_physAxelB.SetTransform(
-                m_physBody.GetWorldCenter() + new Vector2(PhysWorld.PTM(WHEELB_POSX), PhysWorld.PTM(WHEEL_POSY)), 0);
+            m_physAxelA.SetTransform(m_physBody.GetWorldCenter() + new Vector2(PhysWorld.PTM(WHEELA_POSX) - PhysWorld.PTM(22.5f) *
+                (float)Math.Cos(SPRING_ANGLE), -(PhysWorld.PTM(-ENGINE_HEIGHT) - PhysWorld.PTM(22.5f) * (float)Math.Sin(SPRING_ANGLE))), 0);
+            m_physAxelB.SetTransform(m_physBody.GetWorldCenter() + new Vector2(PhysWorld.PTM(WHEELB_POSX) + PhysWorld.PTM(22.5f) *
+                (float)Math.Cos(-SPRING_ANGLE), -(PhysWorld.PTM(-ENGINE_HEIGHT) + PhysWorld.PTM(22.5f) * (float)Math.Sin(-SPRING_ANGLE))), 0);
+            m_physWheelA.SetTransform(m_physAxelA.GetWorldCenter() + new Vector2(-PhysWorld.PTM(10.0f) * (float)Math.Cos(SPRING_ANGLE),
+                -PhysWorld.PTM(-10.0f) * (float)Math.Sin(SPRING_ANGLE)), 0);
+            m_physWheelB.SetTransform(m_physAxelB.GetWorldCenter() + new Vector2(PhysWorld.PTM(10.0f) * (float)Math.Cos(-SPRING_ANGLE),
+                PhysWorld.PTM(-10.0f) * (float)Math.Sin(-SPRING_ANGLE)), 0);
 
             Vector2 tmpVel = new Vector2(0, 0);
             m_physBody.SetLinearVelocity(tmpVel);
