@@ -31,6 +31,7 @@ namespace ValmeLor
             {
                 Manager = new ScreenManager();
                 m_HasInitialized = true;
+                m_ShutDownPhase = false;
                 Active = true;
             } else {
                 throw new Exception( "Screen Manager has already been initialized - shutdown the manager first " );

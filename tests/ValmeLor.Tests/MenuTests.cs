@@ -52,6 +52,7 @@ namespace ValmeLor.Tests
         [Fact]
         public void ASlideSelectorFollowsDragsStickAndPicksWithTapOrA()
         {
+            int nodes = GraphicsManager.Manager.GetTotalNodes();
             var screen = new ProbeScreen();
             var items = Enumerable.Range(0, 3).Select(i => GraphicsManager.Manager.CreateSprite("restart")).ToArray();
             var picked = new List<int>();
@@ -74,11 +75,16 @@ namespace ValmeLor.Tests
             m_Engine.Frames(40);
             m_Engine.Input.Button(Buttons.A);
             Assert.Equal(new[] { 1, 2 }, picked);
+
+            // Leaving the screen takes the items and their dots out of the scene.
+            m_Engine.ClearScreens();
+            Assert.Equal(nodes, GraphicsManager.Manager.GetTotalNodes());
         }
 
         [Fact]
         public void ASliderClampsDragsPastItsEnds()
         {
+            int nodes = GraphicsManager.Manager.GetTotalNodes();
             var screen = new ProbeScreen();
             var values = new List<int>();
             var slider = new Slider(GraphicsManager.Manager.CreateSprite("joystick2"), GraphicsManager.Manager.CreateSprite("joystickMiddle"),
@@ -91,6 +97,49 @@ namespace ValmeLor.Tests
             m_Engine.Input.Drag(400, 300, 100, 300);
             Assert.Equal(new[] { 60, 20 }, values);
             Assert.Equal(300f, slider.GetKnobSprite().m_Position.X);
+
+            // Leaving the screen takes the knob, the track and both end caps out of the scene.
+            m_Engine.ClearScreens();
+            Assert.Equal(nodes, GraphicsManager.Manager.GetTotalNodes());
+        }
+
+        /// <summary>A grid of two overlapping buttons whose function destroys the grid.</summary>
+        class ClosingGrid : ButtonGrid
+        {
+            public readonly List<int> Pressed = new List<int>();
+
+            public ClosingGrid() : base("restart")
+            {
+                m_Nodes.Add(GraphicsManager.Manager.CreateSprite("restart"));
+                m_Nodes.Add(GraphicsManager.Manager.CreateSprite("restart"));
+                m_Function = i => { Pressed.Add(i); Destroy(); };
+            }
+        }
+
+        [Fact]
+        public void AButtonGridThatClosesOnATapCallsOnce()
+        {
+            var grid = new ClosingGrid();
+            grid.Register();
+            m_Engine.Input.Tap(0, 0);
+            Assert.Equal(new[] { 0 }, grid.Pressed);
+            m_Engine.Input.Tap(0, 0);
+            Assert.Single(grid.Pressed);
+        }
+
+        [Fact]
+        public void AnAnimationSkipsFramesItCannotFind()
+        {
+            Assert.Null(GraphicsManager.Manager.CreateAnimatedSprite(new[] { "noSuchFrame" }));
+            AnimatedSprite animation = GraphicsManager.Manager.CreateAnimatedSprite(new[] { "noSuchFrame", "restart", "noSuchFrame", "pixel" });
+            Assert.Equal(2, animation.GetNumFrames());
+
+            var screen = new ProbeScreen();
+            screen.Nodes.Add(animation);
+            ScreenManager.Manager.RegisterScreen(screen);
+            animation.PlayOnce();
+            m_Engine.Frames(10);
+            Assert.Equal(10, screen.Draws);
         }
     }
 }

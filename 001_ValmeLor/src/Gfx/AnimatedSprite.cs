@@ -51,6 +51,7 @@ namespace ValmeLor.Gfx
 			m_SpriteEffect = SpriteEffects.None;
 
 			m_ScaleWH = new Vector2(1.0f, 1.0f);
+			m_Color = Color.White;
 			// A frame advances only once accumulated time is strictly greater than this, in the
 			// same units as dTime.
 			AnimationSpeed = 66;

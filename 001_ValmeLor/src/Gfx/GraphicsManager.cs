@@ -339,11 +339,13 @@ namespace ValmeLor.Gfx
                 List<SubTexture> textures = new List<SubTexture>();
                 foreach (string tex in textureName)
                 {
-                    // Unknown names add null frames to the array instead of being skipped.
-                    textures.Add(GetSubTexture(tex));
+                    // Unknown names are skipped; with no known frame at all there is no sprite.
+                    SubTexture texture = GetSubTexture(tex);
+                    if (texture != null)
+                        textures.Add(texture);
                 }
 				
-                AnimatedSprite newNode = new AnimatedSprite(textures.ToArray(), new Vector2(0,0), 0.0f, 1.0f, 1.0f );
+                AnimatedSprite newNode = textures.Count > 0 ? new AnimatedSprite(textures.ToArray(), new Vector2(0,0), 0.0f, 1.0f, 1.0f ) : null;
 				if ( newNode != null )
 				{
 					newNode.m_Color = Color.White;

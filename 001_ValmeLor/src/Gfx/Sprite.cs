@@ -68,6 +68,7 @@ namespace ValmeLor.Gfx
 			
 			m_SpriteEffect = SpriteEffects.None;
 			m_ScaleWH = new Vector2(1, 1);
+			m_Color = Color.White;
 
 			// Channels stay below 100 and alpha is 50, so debug boxes are dim, translucent and
 			// easy to tell apart.

@@ -130,9 +130,9 @@ namespace ValmeLor.Utility
 			int seconds = time/1000;
 			string timeString = "00";
 
-			if (milli.ToString().Length == 1)
+			if (milli < 100)
 			{
-				timeString = "0" + milli.ToString();
+				timeString = "0" + (milli/10).ToString();
 			}
 			else
 			{

@@ -66,9 +66,9 @@ namespace ValmeLor.Gfx.Menu
                                                  Maths.ExpandRectangle(m_Nodes[i].GetBounds(), 20)))
                 {
                     // Overlapping expanded bounds can call the function for several indices on one
-                    // tap. m_Function is null after Destroy, so a tap reaching this point then
-                    // throws.
-                    m_Function(i);
+                    // tap. m_Function is null after Destroy or when none was set, and is then skipped.
+                    if (m_Function != null)
+                        m_Function(i);
                 }
             }
         }

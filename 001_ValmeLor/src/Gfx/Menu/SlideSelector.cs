@@ -133,6 +133,10 @@ namespace ValmeLor.Gfx.Menu
             {
                 GraphicsManager.Manager.DestroyNode(sprite);
             }
+            foreach (Sprite dot in m_SelectionDots)
+            {
+                GraphicsManager.Manager.DestroyNode(dot);
+            }
 
             UnRegister();
         }

@@ -120,6 +120,8 @@ namespace ValmeLor.Gfx.Menu
         {
             GraphicsManager.Manager.DestroyNode( m_KnobSprite );
             GraphicsManager.Manager.DestroyNode( m_SliderSprite );
+            GraphicsManager.Manager.DestroyNode( m_SliderSpriteLeft );
+            GraphicsManager.Manager.DestroyNode( m_SliderSpriteRight );
             UnRegister();
         }
 
@@ -139,12 +141,12 @@ namespace ValmeLor.Gfx.Menu
                 float posX = e.endX;
 
                 // Out-of-range drags clamp both the value and the knob to the track ends.
-                if( value > m_TopVal)
+                if( value > m_TopVal || posX > r.X + r.Width )
                 {
                     value = m_TopVal;
                     posX = r.X + r.Width;
                 }
-                if( value < m_BaseVal )
+                if( value < m_BaseVal || posX < r.X )
                 {
                     value = m_BaseVal;
                     posX = r.X;
