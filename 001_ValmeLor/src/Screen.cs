@@ -179,7 +179,7 @@ namespace ValmeLor
 		/// </summary>
 		protected bool LoadMenuFromXml( string xmlFile )
 		{
-            XmlReader xmlReader = FileHandler.loadXmlFile(xmlFile);
+            using XmlReader xmlReader = FileHandler.loadXmlFile(xmlFile);
 			if ( xmlReader != null )
 			{
 				while (xmlReader.Read())

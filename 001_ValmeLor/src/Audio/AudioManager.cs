@@ -133,6 +133,8 @@ namespace ValmeLor.Audio
 
 		void Destroy() 
         {
+			Microsoft.Xna.Framework.Media.MediaPlayer.MediaStateChanged -= MediaStateChanged;
+
 			foreach( AudioFile mSoundEffect in m_SoundEffectList ) 
             {
 				mSoundEffect.Destroy();

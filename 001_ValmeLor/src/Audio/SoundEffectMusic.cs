@@ -58,6 +58,7 @@ namespace ValmeLor.Audio
 
 		public override void Destroy()
 		{
+			m_SoundEffectInstance.Dispose();
 		}
 
 		protected override void OnVolumeChange()

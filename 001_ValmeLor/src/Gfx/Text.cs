@@ -116,40 +116,39 @@ namespace ValmeLor.Gfx
 					float amt = 2;
 					
 					// Detail 1 adds four diagonal copies and detail 2 or more adds four straight
-					// ones as well. The copies are always black whatever m_OutlineColor holds, and
-					// they are not rotated, so the outline does not match rotated text.
+					// ones as well, in m_OutlineColor and turned like the text.
 					if (this.m_OutlineDetail > 0)
 					{
 						// A depth just under the text's own puts the outline on the other side of
 						// the text in depth sorting. Which side it ends up on depends on the sort
 						// mode of the batch.
 						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(-amt, -amt),
-					              Color.Black, 0.0f, this.m_Origin, this.m_ScaleWH * this.m_Scale,
+					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
 						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(amt, -amt),
-					              Color.Black, 0.0f, this.m_Origin, this.m_ScaleWH * this.m_Scale,
+					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
 						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(-amt, amt),
-					              Color.Black, 0.0f, this.m_Origin, this.m_ScaleWH * this.m_Scale,
+					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
 						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(amt, amt),
-					              Color.Black, 0.0f, this.m_Origin, this.m_ScaleWH * this.m_Scale,
+					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
 					}
 
 					if (this.m_OutlineDetail > 1)
 					{
 						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(-amt, 0),
-					              Color.Black, 0.0f, this.m_Origin, this.m_ScaleWH * this.m_Scale,
+					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
 						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(0, -amt),
-					              Color.Black, 0.0f, this.m_Origin, this.m_ScaleWH * this.m_Scale,
+					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
 						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(amt, 0),
-					              Color.Black, 0.0f, this.m_Origin, this.m_ScaleWH * this.m_Scale,
+					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
 						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(0, amt),
-					              Color.Black, 0.0f, this.m_Origin, this.m_ScaleWH * this.m_Scale,
+					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
 					}
 					

@@ -25,7 +25,7 @@ namespace ValmeLor.Gfx
                 return null;
             }
             
-            var xml = FileHandler.loadXmlFile(xmlFile);
+            using var xml = FileHandler.loadXmlFile(xmlFile);
             if (xml == null)
             {
                 return null;
@@ -114,7 +114,7 @@ namespace ValmeLor.Gfx
             this.Texture = texData;
         }
 
-        public string ToString()
+        public override string ToString()
         {
             return Name;
         }

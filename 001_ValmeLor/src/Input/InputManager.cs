@@ -106,7 +106,11 @@ namespace ValmeLor.Input
 
 		private void Destroy()
 		{
-			if (m_Accelerometer != null) m_Accelerometer.Stop();
+			if (m_Accelerometer != null)
+			{
+				m_Accelerometer.Stop();
+				m_Accelerometer.ReadingChanged -= m_Accelerometer_ReadingChanged;
+			}
 		}
 
 		/// <summary>

@@ -42,7 +42,7 @@ namespace ValmeLor.Storage
                 IsolatedStorageFile mStore = IsolatedStorageFile.GetUserStoreForApplication();
                 if( mStore.FileExists("aceData.adf") )
                 {
-                    var mFile = new StreamReader( new IsolatedStorageFileStream("aceData.adf" , 
+                    using var mFile = new StreamReader( new IsolatedStorageFileStream("aceData.adf" , 
                                                   FileMode.Open , mStore ) );
 
                     while( !mFile.EndOfStream )
