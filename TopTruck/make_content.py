@@ -1,12 +1,12 @@
 #!/usr/bin/env python3
 """Writes the game's placeholder content (the output is committed): the .xnb assets into
-002_TopTruck/Content, and the XML data that the game reads beside itself into GraphicsXML and LevelXML.
+TopTruck/Content, and the XML data that the game reads beside itself into GraphicsXML and LevelXML.
 
 MonoGame loads only .xnb files and no content pipeline tool is served here, so this writes them
 directly: two SpriteFonts whose glyphs are plain filled cells, two sprite-sheet textures in which
 every sub-texture is a plain colour with a one-pixel darker edge, the sprite-sheet XML files that
 name them, the sound effects as short silences, and the 36 level files (LevelXML/Stage<p>_Level<l>.xml).
-Run: python3 002_TopTruck/make_content.py
+Run: python3 TopTruck/make_content.py
 """
 import os
 import struct
