@@ -149,10 +149,8 @@ namespace ValmeLor
 
 		private bool FindFunction( string funcName, out ButtonFunction func )
 		{
-			ButtonFunction function;
-			if ( m_FunctionDictionary.TryGetValue( funcName, out function ) )
+			if ( m_FunctionDictionary.TryGetValue( funcName, out func ) )
 			{
-				func = function;
 				return true;
 			}
 

@@ -76,10 +76,10 @@ namespace ValmeLor
                 //Get the last screen and make sure its event handlers are killed
                 if( m_ScreenStack.Count > 0 ) 
                 {
-                    Screen temp = m_ScreenStack.Peek();
+                    Screen top = m_ScreenStack.Peek();
 
-                    if( temp != null )
-                        temp.UnRegisterEventHandlers();
+                    if( top != null )
+                        top.UnRegisterEventHandlers();
                 }
 
                 m_ScreenStack.Push( screen );
@@ -110,10 +110,10 @@ namespace ValmeLor
                         // The revealed screen re-registers its handlers to take input again.
                         if( m_ScreenStack.Count > 0 ) 
                         {
-                            Screen temp = m_ScreenStack.Peek();
+                            Screen top = m_ScreenStack.Peek();
 
-                            if( temp != null )
-                                temp.RegisterEventHandlers();
+                            if( top != null )
+                                top.RegisterEventHandlers();
                         }
                         return true;
                     }
@@ -140,17 +140,17 @@ namespace ValmeLor
                 {
 
                     // Check for a back button press
-                    Screen temp = m_ScreenStack.Peek();
-                    if( temp != null ) 
+                    Screen top = m_ScreenStack.Peek();
+                    if( top != null ) 
                     {
                         // Pad one's Back (the phone's back key) calls OnBackButtonPress once, on the
                         // frame it goes down; holding it does not repeat.
                         bool backDown = GamePad.GetState(Microsoft.Xna.Framework.PlayerIndex.One).Buttons.Back == ButtonState.Pressed;
                         if( backDown && !m_BackWasDown )
-                            temp.OnBackButtonPress();
+                            top.OnBackButtonPress();
                         m_BackWasDown = backDown;
 
-                        return temp.Update( dTime );
+                        return top.Update( dTime );
                     }
 				}
             }
@@ -166,10 +166,10 @@ namespace ValmeLor
             } else {
                 if( m_ScreenStack.Count > 0 ) 
                 {
-                    Screen temp = m_ScreenStack.Peek();
-                    if( temp != null ) 
+                    Screen top = m_ScreenStack.Peek();
+                    if( top != null ) 
                     {
-                        GraphicsManager.Manager.Draw( temp, dTime );
+                        GraphicsManager.Manager.Draw( top, dTime );
                     }
                 }
                 return true;

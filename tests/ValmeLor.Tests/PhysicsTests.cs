@@ -46,7 +46,7 @@ namespace ValmeLor.Tests
         {
             var world = new TestWorld();
             Assert.Null(world.ConstructStaticLineBody(0, 0, 100, 100));
-            world.ContructStaticLineBodyList(new[] { new Vector2(-200, 100), new Vector2(200, 100), new Vector2(200, 100), new Vector2(400, 150) });
+            world.ConstructStaticLineBodyList(new[] { new Vector2(-200, 100), new Vector2(200, 100), new Vector2(200, 100), new Vector2(400, 150) });
             Body ball = world.ConstructCircularDynamicBody(0, 0, 10, 1, 0.5f, 0);
             Body post = world.ConstructCircularStaticBody(300, 0, 10, 1, 0.5f, 0);
             world.Run(90);

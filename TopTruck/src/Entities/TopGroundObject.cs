@@ -40,13 +40,13 @@ namespace TopTruck.Entities
                 // left over starting at index 500. The Math.Min keeps the extra vertex inside the
                 // list when the count is an exact multiple.
                 int count = Math.Min(MAX_BODY_VERTICES + 1, vectorList.Count - i * MAX_BODY_VERTICES);
-                Body b = parent.ContructStaticLineBodyList(vectorList.GetRange(i * MAX_BODY_VERTICES, count).ToArray());
+                Body b = parent.ConstructStaticLineBodyList(vectorList.GetRange(i * MAX_BODY_VERTICES, count).ToArray());
                 b.SetUserData(this);
             }
 
             if(numLeftOver > 0)
             {
-                parent.ContructStaticLineBodyList(vectorList.GetRange(MAX_BODY_VERTICES * numSets, numLeftOver).ToArray());
+                parent.ConstructStaticLineBodyList(vectorList.GetRange(MAX_BODY_VERTICES * numSets, numLeftOver).ToArray());
                 return;
             }
         }

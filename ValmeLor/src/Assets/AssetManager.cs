@@ -16,13 +16,13 @@ namespace ValmeLor.Assets
     public class AssetManager
     {
         public static ContentManager ContentManager;
-        private static readonly List<Asset> MAssetList = new List<Asset>();
+        private static readonly List<Asset> sm_AssetList = new List<Asset>();
         private static int sm_LoadedIndex;
 
         public static void PrepareAsset(Asset asset)
         {
             if (asset != null)
-                MAssetList.Add(asset);
+                sm_AssetList.Add(asset);
         }
 
         /// <summary>
@@ -30,19 +30,19 @@ namespace ValmeLor.Assets
         /// </summary>
         public static int GetPercentLoaded()
         {
-            return (100*sm_LoadedIndex)/MAssetList.Count;
+            return (100*sm_LoadedIndex)/sm_AssetList.Count;
         }
 
         public static bool HasLoaded()
         {
-            return sm_LoadedIndex >= MAssetList.Count;
+            return sm_LoadedIndex >= sm_AssetList.Count;
         }
 
         public static string GetCurrentAssetName()
         {
-            if (sm_LoadedIndex < MAssetList.Count)
+            if (sm_LoadedIndex < sm_AssetList.Count)
             {
-                return MAssetList[sm_LoadedIndex].AssetName;
+                return sm_AssetList[sm_LoadedIndex].AssetName;
             }
 
             return "Load Complete";
@@ -59,7 +59,7 @@ namespace ValmeLor.Assets
                 return true;
             }
 
-            var asset = MAssetList[sm_LoadedIndex];
+            var asset = sm_AssetList[sm_LoadedIndex];
             if (asset.Type == typeof (Texture2D))
             {
                 // A texture is treated as a sprite sheet with its atlas at GraphicsXML\<name>.xml.

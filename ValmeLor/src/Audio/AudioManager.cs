@@ -12,20 +12,20 @@ namespace ValmeLor.Audio
     {
 		private float m_EffectVolume = 1f;
         private float m_MusicVolume = 1f;
-		bool m_MGameControl;
+		bool m_GameControl;
         AudioFunction m_OnControlGivenFunction;
 
 		bool m_SongsMuted;
 		bool m_SoundsMuted;
 
         public static AudioManager Manager;
-        private static bool sm_MHasInitialized;
+        private static bool sm_HasInitialized;
         private readonly List<AudioFile> m_SongList = new List<AudioFile>();
         private readonly List<AudioFile> m_SoundEffectList = new List<AudioFile>();
 
 		public AudioManager() 
         {
-			m_MGameControl = Microsoft.Xna.Framework.Media.MediaPlayer.GameHasControl;
+			m_GameControl = Microsoft.Xna.Framework.Media.MediaPlayer.GameHasControl;
 
 			// Lets the game notice when the user's own music takes over or gives the player back.
 			Microsoft.Xna.Framework.Media.MediaPlayer.MediaStateChanged += MediaStateChanged;
@@ -40,10 +40,10 @@ namespace ValmeLor.Audio
 		/// </summary>
 		public static void Initialize() 
         {
-			if( !sm_MHasInitialized ) 
+			if( !sm_HasInitialized ) 
             {
 				Manager = new AudioManager();
-				sm_MHasInitialized = true;
+				sm_HasInitialized = true;
 			} else {
 				throw new Exception( "Audio Manager has already been initialized - shutdown the manager first " );
 			}
@@ -56,7 +56,7 @@ namespace ValmeLor.Audio
         {
 			Manager.Destroy();
 			Manager = null;
-			sm_MHasInitialized = false;
+			sm_HasInitialized = false;
 		}
 
 		public void SetMusicVolume( float vol ) 
@@ -64,7 +64,7 @@ namespace ValmeLor.Audio
             m_MusicVolume = vol;
 
             // Stored as a whole percentage, so 0.756 is saved as 75 and reads back as 0.75.
-            StorageManager.StoreData( "musicVolume", (int)( vol * 100 ) ); ;
+            StorageManager.StoreData( "musicVolume", (int)( vol * 100 ) );
 
             foreach( AudioFile mFile in m_SongList )
             {
@@ -76,7 +76,7 @@ namespace ValmeLor.Audio
         {
             m_EffectVolume = vol;
 
-            StorageManager.StoreData( "effectVolume", (int)( vol * 100 ) ); ;
+            StorageManager.StoreData( "effectVolume", (int)( vol * 100 ) );
 
             foreach( AudioFile mFile in m_SoundEffectList )
             {
@@ -92,7 +92,7 @@ namespace ValmeLor.Audio
             // reads as missing.
             if( v != -12345 ) 
             {
-                return (float)v / 100.0f;
+                return v / 100.0f;
             } else {
                 StorageManager.StoreData( "effectVolume", 100 );
                 return 1;
@@ -105,7 +105,7 @@ namespace ValmeLor.Audio
 
             if( v != -12345 ) 
             {
-                return (float)v / 100.0f;
+                return v / 100.0f;
             } else {
                 StorageManager.StoreData( "musicVolume", 100 );
                 return 1;
@@ -117,7 +117,7 @@ namespace ValmeLor.Audio
 		/// </summary>
 		void ActiveSongChanged( object sender, EventArgs e ) 
         {
-			if( m_MGameControl != Microsoft.Xna.Framework.Media.MediaPlayer.GameHasControl ) 
+			if( m_GameControl != Microsoft.Xna.Framework.Media.MediaPlayer.GameHasControl ) 
             {
 				ChangedControlState( Microsoft.Xna.Framework.Media.MediaPlayer.GameHasControl );
 			}
@@ -125,7 +125,7 @@ namespace ValmeLor.Audio
 
 		void MediaStateChanged( object sender, EventArgs e ) 
         {
-			if( m_MGameControl != Microsoft.Xna.Framework.Media.MediaPlayer.GameHasControl ) 
+			if( m_GameControl != Microsoft.Xna.Framework.Media.MediaPlayer.GameHasControl ) 
             {
 				ChangedControlState( Microsoft.Xna.Framework.Media.MediaPlayer.GameHasControl );
 			}
@@ -151,7 +151,7 @@ namespace ValmeLor.Audio
         {
 			// When nothing is playing and the game holds control, the control-given callback fires
 			// every frame; it runs once here and again inside ChangedControlState.
-			if( Microsoft.Xna.Framework.Media.MediaPlayer.State != Microsoft.Xna.Framework.Media.MediaState.Playing && m_MGameControl ) 
+			if( Microsoft.Xna.Framework.Media.MediaPlayer.State != Microsoft.Xna.Framework.Media.MediaState.Playing && m_GameControl ) 
             {
 				ChangedControlState( true );
                 if (m_OnControlGivenFunction != null)
@@ -181,9 +181,9 @@ namespace ValmeLor.Audio
 		/// </summary>
 		public void ChangedControlState( bool hasControl ) 
         {
-			m_MGameControl = hasControl;
+			m_GameControl = hasControl;
 
-			if( m_MGameControl ) 
+			if( m_GameControl ) 
             {
                 if( m_OnControlGivenFunction != null )
                 {
@@ -224,7 +224,7 @@ namespace ValmeLor.Audio
         {
 			// Songs are skipped while the game lacks control so the user's own music is not
 			// interrupted.
-			if( m_SongsMuted || !m_MGameControl ) return;
+			if( m_SongsMuted || !m_GameControl ) return;
 
 			foreach( AudioFile mMusic in m_SongList ) 
             {

@@ -29,7 +29,7 @@ namespace ValmeLor.Audio
 		public SoundEffectMusic(string file)
 		{
 			// The shared content manager caches and owns the loaded SoundEffect.
-			m_SoundEffect = (SoundEffect) AssetManager.ContentManager.Load<SoundEffect>(file);
+			m_SoundEffect = AssetManager.ContentManager.Load<SoundEffect>(file);
 			m_SoundEffectInstance = m_SoundEffect.CreateInstance();
 			Name = file;
 		}

@@ -6,7 +6,7 @@ namespace ValmeLor.Gfx
     /// </summary>
     public class FPSCounter
     {
-        private float m_ElapsedFrames = 0.0f;
+        private float m_ElapsedTime = 0.0f;
         private int m_FrameRate = 0;
         private int m_TotalFrames = 0;
 
@@ -17,15 +17,15 @@ namespace ValmeLor.Gfx
         /// </summary>
         public void updateTimer(float elapsedTime)
         {
-            m_ElapsedFrames += elapsedTime;
+            m_ElapsedTime += elapsedTime;
 
-            if (m_ElapsedFrames > 1000.0f)
+            if (m_ElapsedTime > 1000.0f)
             {
                 m_FrameRate = m_TotalFrames;
                 m_TotalFrames = 0;
                 // Resetting to zero drops the overshoot past 1000, so each window runs slightly
                 // long.
-                m_ElapsedFrames = 0;
+                m_ElapsedTime = 0;
             }
         }
 

@@ -73,7 +73,7 @@ namespace ValmeLor.Gfx
 			// Initialize sets those values first, so portrait gives 480/800 = 0.6 and landscape
 			// gives 800/480 ≈ 1.67.
 			m_ProjectionMatrix = Matrix.CreatePerspectiveFieldOfView(
-				MathHelper.ToRadians(45), (float)SCREEN_WIDTH / (float)SCREEN_HEIGHT,
+				MathHelper.ToRadians(45), (float)SCREEN_WIDTH / SCREEN_HEIGHT,
 				1.0f, 1000.0f);
 		}
 
@@ -145,7 +145,7 @@ namespace ValmeLor.Gfx
 				// A single white pixel lets any solid rectangle be drawn in any colour by tinting
 				// it.
 				m_Pixel = new Texture2D( m_GraphicsDevice, 1, 1, false, SurfaceFormat.Color );
-				m_Pixel.SetData<Color>(new Color[] { new Color( 255, 255, 255) } );
+				m_Pixel.SetData<Color>(new Color[] { Color.White } );
 
 				DebugDraw._device = device;
 				DebugDraw._batch = m_SpriteBatch;
@@ -457,9 +457,9 @@ namespace ValmeLor.Gfx
 		{
 			// Reading the count resets it, so each value is the number of frames since the last
 			// call.
-			int temp = m_Draws;
+			int draws = m_Draws;
 			m_Draws = 0;
-			return temp;
+			return draws;
 		}
 
 		public void SetDrawingImmediate( bool flag )

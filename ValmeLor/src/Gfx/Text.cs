@@ -65,13 +65,13 @@ namespace ValmeLor.Gfx
 		
 		public Rectangle GetBounds()
 		{
-			Vector2 temp = GraphicsManager.Manager.GetFont(FontIndex).MeasureString(m_Text);
+			Vector2 size = GraphicsManager.Manager.GetFont(FontIndex).MeasureString(m_Text);
 			// The bounds are centred on the position and ignore the origin, the parent, the camera
 			// and m_ScaleWH.
-			return (new Rectangle((int)(m_Position.X) - (int)(temp.X * m_Scale) / 2,
-			                      (int)(m_Position.Y) - (int)(temp.Y * m_Scale) / 2,
-			                      (int)(temp.X * m_Scale),
-			                      (int)(temp.Y * m_Scale)));
+			return (new Rectangle((int)(m_Position.X) - (int)(size.X * m_Scale) / 2,
+			                      (int)(m_Position.Y) - (int)(size.Y * m_Scale) / 2,
+			                      (int)(size.X * m_Scale),
+			                      (int)(size.Y * m_Scale)));
 		}
 
 		public void Draw(SpriteBatch sb)
@@ -85,10 +85,10 @@ namespace ValmeLor.Gfx
 					n_Pos -= this.SpriteCamera.Position;
 				
 				// A '/' in the text starts a new line, so a literal slash cannot be shown.
-				string[] temp = m_Text.Split('/');
-				for (int i = 0; i < temp.Length; i++)
+				string[] lines = m_Text.Split('/');
+				for (int i = 0; i < lines.Length; i++)
 				{
-					string T = temp[i];
+					string line = lines[i];
 					
 					float yPos = n_Pos.Y;
 					
@@ -102,13 +102,13 @@ namespace ValmeLor.Gfx
 					switch (this.Alignment)
 					{
 						case 0:
-							m_Origin = new Vector2(GraphicsManager.Manager.GetFont(FontIndex).MeasureString(T).X/2, 10);
+							m_Origin = new Vector2(GraphicsManager.Manager.GetFont(FontIndex).MeasureString(line).X/2, 10);
 							break;
 						case 1:
 							m_Origin = new Vector2(0, 10);
 							break;
 						case 2:
-							m_Origin = new Vector2(GraphicsManager.Manager.GetFont(FontIndex).MeasureString(T).X, 10);
+							m_Origin = new Vector2(GraphicsManager.Manager.GetFont(FontIndex).MeasureString(line).X, 10);
 							break;
 					}
 
@@ -122,37 +122,37 @@ namespace ValmeLor.Gfx
 						// A depth just under the text's own puts the outline on the other side of
 						// the text in depth sorting. Which side it ends up on depends on the sort
 						// mode of the batch.
-						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(-amt, -amt),
+						sb.DrawString(tFont, line, new Vector2(n_Pos.X, yPos) + new Vector2(-amt, -amt),
 					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
-						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(amt, -amt),
+						sb.DrawString(tFont, line, new Vector2(n_Pos.X, yPos) + new Vector2(amt, -amt),
 					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
-						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(-amt, amt),
+						sb.DrawString(tFont, line, new Vector2(n_Pos.X, yPos) + new Vector2(-amt, amt),
 					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
-						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(amt, amt),
+						sb.DrawString(tFont, line, new Vector2(n_Pos.X, yPos) + new Vector2(amt, amt),
 					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
 					}
 
 					if (this.m_OutlineDetail > 1)
 					{
-						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(-amt, 0),
+						sb.DrawString(tFont, line, new Vector2(n_Pos.X, yPos) + new Vector2(-amt, 0),
 					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
-						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(0, -amt),
+						sb.DrawString(tFont, line, new Vector2(n_Pos.X, yPos) + new Vector2(0, -amt),
 					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
-						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(amt, 0),
+						sb.DrawString(tFont, line, new Vector2(n_Pos.X, yPos) + new Vector2(amt, 0),
 					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
-						sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos) + new Vector2(0, amt),
+						sb.DrawString(tFont, line, new Vector2(n_Pos.X, yPos) + new Vector2(0, amt),
 					              this.m_OutlineColor, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 					              SpriteEffects.None, this.m_LayerDepth - 0.00001f);
 					}
 					
-					sb.DrawString(tFont, T, new Vector2(n_Pos.X, yPos),
+					sb.DrawString(tFont, line, new Vector2(n_Pos.X, yPos),
 				              this.m_Color, this.m_Rotation, this.m_Origin, this.m_ScaleWH * this.m_Scale,
 				              SpriteEffects.None, this.m_LayerDepth);
 					

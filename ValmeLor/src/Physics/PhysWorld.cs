@@ -315,7 +315,7 @@ namespace ValmeLor.Physics
         /// rejected by ConstructStaticLineFixture are skipped. Fewer than two vertices give a body
         /// with no fixtures.
         /// </summary>
-        public Box2D.XNA.Body ContructStaticLineBodyList(Microsoft.Xna.Framework.Vector2[] vertices)
+        public Box2D.XNA.Body ConstructStaticLineBodyList(Microsoft.Xna.Framework.Vector2[] vertices)
         {
             if (m_physWorld != null)
             {
@@ -323,19 +323,19 @@ namespace ValmeLor.Physics
                 {
                     BodyDef def = new BodyDef();
                     def.type = BodyType.Static;
-                    Box2D.XNA.Body nb = m_physWorld.CreateBody(def);
+                    Box2D.XNA.Body newBody = m_physWorld.CreateBody(def);
 
                     for (int i = 1; i < vertices.Length; i++)
                     {
                         FixtureDef fixture = ConstructStaticLineFixture(vertices[i - 1].X, vertices[i - 1].Y, vertices[i].X, vertices[i].Y);
                         if (fixture != null)
                         {
-                            nb.CreateFixture(fixture);
+                            newBody.CreateFixture(fixture);
                         }
                     }
 
-                    m_physBodies.Add(nb);
-                    return nb;
+                    m_physBodies.Add(newBody);
+                    return newBody;
                 }
                 catch (Exception e)
                 {

@@ -104,8 +104,7 @@ namespace ValmeLor.Utility
 
 		public static Vector2 RotatePoint(Vector2 point, Vector2 origin, float rads)
 		{
-			Vector2 pointRot;
-			pointRot = new Vector2();
+			Vector2 pointRot = new Vector2();
 			point.X += -origin.X;
 			point.Y += -origin.Y;
 
@@ -114,8 +113,8 @@ namespace ValmeLor.Utility
 			pointRot.X = (float) (point.X*Math.Cos(rads) - point.Y*Math.Sin(rads));
 			pointRot.Y = (float) (Math.Sin(rads)*point.X + Math.Cos(rads)*point.Y);
 
-			pointRot.X += 0 + origin.X;
-			pointRot.Y += 0 + origin.Y;
+			pointRot.X += origin.X;
+			pointRot.Y += origin.Y;
 
 			return pointRot;
 		}

@@ -58,10 +58,10 @@ namespace ValmeLor.Gfx.Menu
                     factor = 1.25f;
                 circleSprite.m_Scale /= factor;
                 // Dot spacing is one and a half dot widths, centred on x 400. With 3 dots of width
-                // 20, amn is 30 and the dots sit at 370, 400 and 430.
-                int amn = circleSprite.GetBounds().Width + circleSprite.GetBounds().Width/2;
+                // 20, dotSpacing is 30 and the dots sit at 370, 400 and 430.
+                int dotSpacing = circleSprite.GetBounds().Width + circleSprite.GetBounds().Width/2;
                 circleSprite.m_Position =
-                    new Microsoft.Xna.Framework.Vector2(400 - sprites.Length*amn/2.0f + (i)*amn + amn/2.0f, 420);
+                    new Microsoft.Xna.Framework.Vector2(400 - sprites.Length*dotSpacing/2.0f + (i)*dotSpacing + dotSpacing/2.0f, 420);
                 circles.Add(circleSprite);
             }
 

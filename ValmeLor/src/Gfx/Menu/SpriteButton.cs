@@ -17,7 +17,7 @@ namespace ValmeLor.Gfx.Menu
             }
             m_Function = function;
 
-            m_BoundsVariance = 20;
+            m_BoundsVariance = BOUNDS_VARIANCE_DEFAULT;
         }
 
         /// <summary>
@@ -33,7 +33,7 @@ namespace ValmeLor.Gfx.Menu
             m_FunctionSelect = function;
             m_Index = index;
 
-            m_BoundsVariance = 20;
+            m_BoundsVariance = BOUNDS_VARIANCE_DEFAULT;
         }
     }
 }

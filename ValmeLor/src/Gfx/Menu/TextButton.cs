@@ -20,7 +20,7 @@ namespace ValmeLor.Gfx.Menu
 			}
 
 			m_Function = function;
-			m_BoundsVariance = 20;
+			m_BoundsVariance = BOUNDS_VARIANCE_DEFAULT;
 		}
 
 		/// <summary>
@@ -41,7 +41,7 @@ namespace ValmeLor.Gfx.Menu
 
 			m_FunctionSelect = function;
 			m_Index = index;
-			m_BoundsVariance = 20;
+			m_BoundsVariance = BOUNDS_VARIANCE_DEFAULT;
 		}
 	}
 }

@@ -7,7 +7,7 @@ namespace ValmeLor.Gfx.Particles
 	{
 		readonly Vector2 m_Gravity;
 		private readonly long m_Timeout = 1000;
-		private readonly Sprite m_Texture;
+		private readonly Sprite m_Sprite;
 
 		private Boolean m_Expired;
 		private Vector2 m_Position;
@@ -15,13 +15,13 @@ namespace ValmeLor.Gfx.Particles
 		private Vector2 m_Velocity;
 		public float Rotation;
 
-		public Particle(Vector2 position, Vector2 velocity, Vector2 gravity, long timeAlive, Sprite texture)
+		public Particle(Vector2 position, Vector2 velocity, Vector2 gravity, long timeAlive, Sprite sprite)
 		{
 			m_Position = position;
 			m_Velocity = velocity;
 			m_Timeout = timeAlive;
-			m_Texture = texture;
-			m_Texture.m_Position = position;
+			m_Sprite = sprite;
+			m_Sprite.m_Position = position;
 			m_Gravity = gravity;
 		}
 
@@ -42,7 +42,7 @@ namespace ValmeLor.Gfx.Particles
 				if (m_TimeAlive > m_Timeout)
 				{
 					m_Expired = true;
-					m_Texture.SetVisible(false);
+					m_Sprite.SetVisible(false);
 					return;
 				}
 
@@ -50,13 +50,13 @@ namespace ValmeLor.Gfx.Particles
 				m_Velocity += m_Gravity;
 				m_Position += m_Velocity;
 
-				m_Texture.m_Position = m_Position;
+				m_Sprite.m_Position = m_Position;
 				// Rotation is a spin added to the sprite on every update.
-				m_Texture.m_Rotation += Rotation;
+				m_Sprite.m_Rotation += Rotation;
 			}
 			else
 			{
-				m_Texture.SetVisible(false);
+				m_Sprite.SetVisible(false);
 			}
 		}
 

@@ -203,7 +203,7 @@ namespace ValmeLor.Gfx.Particles
                 m_ScaleTransform = scaleTrans;
                 m_AlphaTransform = alphaTrans;
                 // Every particle starts fully opaque white, whatever the sprite's colour was.
-                m_Sprite.m_Color = (new Color(255, 255, 255, 255));
+                m_Sprite.m_Color = Color.White;
             }
 
             /// <summary>
