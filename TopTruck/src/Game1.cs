@@ -118,7 +118,7 @@ namespace TopTruck
             if (ScreenManager.Active)
             {
                 // Delta time is passed as whole milliseconds of the frame's elapsed time.
-                ScreenManager.Manager.Update((float)gameTime.ElapsedGameTime.Milliseconds);
+                ScreenManager.Manager.Update(gameTime.ElapsedGameTime.Milliseconds);
             }
             else
             {
@@ -134,7 +134,7 @@ namespace TopTruck
         /// <param name="gameTime">Provides a snapshot of timing values.</param>
         protected override void Draw(GameTime gameTime)
         {
-            ScreenManager.Manager.Draw((float)gameTime.ElapsedGameTime.Milliseconds);
+            ScreenManager.Manager.Draw(gameTime.ElapsedGameTime.Milliseconds);
             base.Draw(gameTime);
         }
 
@@ -158,7 +158,7 @@ namespace TopTruck
                 while (Guide.IsVisible) ;
                 // A null result means the box was dismissed without a choice, which is treated
                 // like Cancel.
-                int? response = (int?)Guide.EndShowMessageBox(ar);
+                int? response = Guide.EndShowMessageBox(ar);
                 if (response.HasValue && response == 0)
                 {
                     Guide.ShowMarketplace(PlayerIndex.One);

@@ -359,7 +359,7 @@ namespace TopTruck
                     }
                     // The camera centres on the average of all present trucks. Trucks only fill
                     // slots that have a gamer.
-                    m_TruckCam.Position = (v / (float)div) + new Vector2(-400, -240);
+                    m_TruckCam.Position = (v / div) + new Vector2(-400, -240);
                 }
 
                 // prevent camera from going off screen
@@ -419,7 +419,7 @@ namespace TopTruck
                             // The hit box is shifted by a quarter of its size, then grown by 20
                             // pixels on each side. The stop button is only tested when the go
                             // button missed.
-                            rectangle.Offset( new Point( (int)rectangle.Width / 4, (int)rectangle.Height / 4 ) );
+                            rectangle.Offset( new Point( rectangle.Width / 4, rectangle.Height / 4 ) );
                             rectangle = Maths.ExpandRectangle( rectangle, 20 );
 
                             if( Maths.DoesPointIntersectRect( new Vector2( c.Position.X, c.Position.Y ), rectangle ) )
@@ -430,7 +430,7 @@ namespace TopTruck
                             else
                             {
                                 rectangle = m_spriteStopButton.GetBounds();
-                                rectangle.Offset( new Point( (int)rectangle.Width / 4, (int)rectangle.Height / 4 ) );
+                                rectangle.Offset( new Point( rectangle.Width / 4, rectangle.Height / 4 ) );
                                 rectangle = Maths.ExpandRectangle( rectangle, 20 );
 
                                 if( Maths.DoesPointIntersectRect( new Vector2( c.Position.X, c.Position.Y ), rectangle ) )
@@ -918,10 +918,10 @@ namespace TopTruck
                     {
                         case "collision":
                             {
-                                List<Vector2> temp = new List<Vector2>();
-                                temp.Add( new Vector2( m_LevelLength.X, m_LevelLength.Y ) );
-                                temp.Add( new Vector2( m_LevelLength.X + 1000, m_LevelLength.Y ) );
-                                m_Entities.Add( new TopGroundObject( temp, this ) );
+                                List<Vector2> points = new List<Vector2>();
+                                points.Add( new Vector2( m_LevelLength.X, m_LevelLength.Y ) );
+                                points.Add( new Vector2( m_LevelLength.X + 1000, m_LevelLength.Y ) );
+                                m_Entities.Add( new TopGroundObject( points, this ) );
                                 return true;
                             }
 
@@ -932,7 +932,7 @@ namespace TopTruck
         }
         public bool ReadGround( XmlReader xmlReader )
         {
-            List<Vector2> temp = new List<Vector2>();
+            List<Vector2> points = new List<Vector2>();
             while ( xmlReader.Read() )
             {
                 if ( xmlReader.NodeType == XmlNodeType.Element )
@@ -943,7 +943,7 @@ namespace TopTruck
                             {
                                 float x = float.Parse( xmlReader.GetAttribute( 0 ), System.Globalization.CultureInfo.InvariantCulture );
                                 float y = -float.Parse( xmlReader.GetAttribute( 1 ), System.Globalization.CultureInfo.InvariantCulture );
-                                temp.Add( new Vector2( x, y ) );
+                                points.Add( new Vector2( x, y ) );
                                 // The level end is the point with the largest X, and it keeps that
                                 // point's Y.
                                 if ( m_LevelLength.X < x )
@@ -961,7 +961,7 @@ namespace TopTruck
                     {
                         case "ground":
                             {
-                                m_Entities.Add( new TopGroundObject( temp, this ) );
+                                m_Entities.Add( new TopGroundObject( points, this ) );
                                 return true;
                             }
                     }
@@ -1004,7 +1004,7 @@ namespace TopTruck
         /// </summary>
         public bool ReadCrushableObject( XmlReader xmlReader )
         {
-            List<Vector2> temp = new List<Vector2>();
+            List<Vector2> points = new List<Vector2>();
             int iLinkedId = -1;
             while ( xmlReader.Read() )
             {
@@ -1021,7 +1021,7 @@ namespace TopTruck
                             {
                                 float x = float.Parse( xmlReader.GetAttribute( 0 ), System.Globalization.CultureInfo.InvariantCulture );
                                 float y = -float.Parse( xmlReader.GetAttribute( 1 ), System.Globalization.CultureInfo.InvariantCulture );
-                                temp.Add( new Vector2( x, y ) );
+                                points.Add( new Vector2( x, y ) );
                             }
                             break;
                     }
@@ -1039,7 +1039,7 @@ namespace TopTruck
                                         TopCrushableObject c = e as TopCrushableObject;
                                         if ( c.ID == iLinkedId )
                                         {
-                                            c.AddPhysics( temp, this );
+                                            c.AddPhysics( points, this );
                                             break;
                                         }
                                     }

@@ -360,15 +360,15 @@ namespace TopTruck.Entities
                 {
                     // The sink depth depends on the type: huts 15, igloos 11, everything else 7.
                     // The value is divided by PhysWorld.m_Scale before PTM converts it.
-                    destination.Y += PhysWorld.PTM((float)(15.0f / PhysWorld.m_Scale) * m_NumTimesCrushed);
+                    destination.Y += PhysWorld.PTM((15.0f / PhysWorld.m_Scale) * m_NumTimesCrushed);
                 }
                 else if (m_SpriteName == "i_ice-igloo1")
                 {
-                    destination.Y += PhysWorld.PTM((float)(11.0f / PhysWorld.m_Scale) * m_NumTimesCrushed);
+                    destination.Y += PhysWorld.PTM((11.0f / PhysWorld.m_Scale) * m_NumTimesCrushed);
                 }
                 else
                 {
-                    destination.Y += PhysWorld.PTM((float)(7.0f / PhysWorld.m_Scale) * m_NumTimesCrushed);
+                    destination.Y += PhysWorld.PTM((7.0f / PhysWorld.m_Scale) * m_NumTimesCrushed);
                 }
                 b.SetTransform(destination, 0);
             }

@@ -336,7 +336,7 @@ namespace TopTruck.Entities
             // sensitivity, so each mode keeps its own setting.
             if (Ctrl == 0)
             {
-                LEAN_SENSITIVITY = (float)StorageManager.GetData("accSense");
+                LEAN_SENSITIVITY = StorageManager.GetData("accSense");
                 if (LEAN_SENSITIVITY == -12345f)
                 {
                     // The default sensitivity reuses ENGINE_WIDTH, giving 50 with the current
@@ -347,7 +347,7 @@ namespace TopTruck.Entities
             }
             else
             {
-                LEAN_SENSITIVITY = (float)StorageManager.GetData("sliderSense");
+                LEAN_SENSITIVITY = StorageManager.GetData("sliderSense");
                 if (LEAN_SENSITIVITY == -12345f)
                 {
                     LEAN_SENSITIVITY = TopTruckObject.ENGINE_WIDTH;
@@ -370,7 +370,7 @@ namespace TopTruck.Entities
         /// Sensitivity is stored in tenths. The default of 50 makes the lean input five times
         /// stronger.
         /// </summary>
-        public void SetLean(float p) { m_LeanValue = p * ((float)LEAN_SENSITIVITY/10.0f); }
+        public void SetLean(float p) { m_LeanValue = p * (LEAN_SENSITIVITY/10.0f); }
 
         public void SetDirection(float direction) { m_Direction = direction; }
 
@@ -459,10 +459,9 @@ namespace TopTruck.Entities
             float bodyAngle = m_physBody.GetAngle();
             Vector2 t_vec = Maths.RotatePoint(maxLeanForceDirection, bodyAngle);
             t_vec.Normalize();
-            Vector2 liftLeanVec = new Vector2();
             // The auto-lean force is proportional to sin(body angle). It is zero when level and
             // grows as the truck tilts, and the negative factor makes it work against the tilt.
-            liftLeanVec = t_vec * (float)(Math.Sin(bodyAngle) * m_AutoLeanFactor);
+            Vector2 liftLeanVec = t_vec * (float)(Math.Sin(bodyAngle) * m_AutoLeanFactor);
             
             // XTime runs from -1.16, with the axis horizontal, to -1.76, with the axis vertical,
             // so player lean is strongest when the truck is near level.
@@ -639,7 +638,7 @@ namespace TopTruck.Entities
 
             // Construct Body/Engine
             BodyDef bDef = new BodyDef();
-            bDef.position = new Vector2(PhysWorld.PTM((float)x), PhysWorld.PTM((float)y));
+            bDef.position = new Vector2(PhysWorld.PTM(x), PhysWorld.PTM(y));
             m_physBody = m_Box2DWorld.CreateBody(bDef);
             m_physBody.SetType(BodyType.Dynamic);
             m_physBody.SetUserData(this);
@@ -809,7 +808,7 @@ namespace TopTruck.Entities
 
             // Construct Body/Engine
             BodyDef bDef = new BodyDef();
-            bDef.position = new Vector2(PhysWorld.PTM((float)x), PhysWorld.PTM((float)y));
+            bDef.position = new Vector2(PhysWorld.PTM(x), PhysWorld.PTM(y));
             m_physBody = m_Box2DWorld.CreateBody(bDef);
             m_physBody.SetType(BodyType.Dynamic);
             m_physBody.SetUserData(this);
@@ -956,7 +955,7 @@ namespace TopTruck.Entities
 
             // Construct Body/Engine
             BodyDef bDef = new BodyDef();
-            bDef.position = new Vector2(PhysWorld.PTM((float)x), PhysWorld.PTM((float)y));
+            bDef.position = new Vector2(PhysWorld.PTM(x), PhysWorld.PTM(y));
             m_physBody = m_Box2DWorld.CreateBody(bDef);
             m_physBody.SetType(BodyType.Dynamic);
             m_physBody.SetUserData(this);
