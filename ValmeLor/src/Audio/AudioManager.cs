@@ -113,7 +113,7 @@ namespace ValmeLor.Audio
 		}
 
 		/// <summary>
-		/// Same check as MediaStateChanged but not subscribed in the shown code.
+		/// Same check as MediaStateChanged, but nothing subscribes it.
 		/// </summary>
 		void ActiveSongChanged( object sender, EventArgs e ) 
         {
