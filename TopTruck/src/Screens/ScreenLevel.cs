@@ -355,14 +355,14 @@ namespace TopTruck.Screens
                     {
                         m_FinishedSwitch = true;
 
-                        ScreenLevelEnd m_lvlEnd = new ScreenLevelEnd(m_Level, m_Pack, m_Time, 
+                        ScreenLevelEnd levelEnd = new ScreenLevelEnd(m_Level, m_Pack, m_Time, 
                             
                             m_World.GetScore());
                         // The level stays as the parent and keeps rendering under the end screen.
-                        m_lvlEnd.Parent = this;
-                        m_lvlEnd.RenderParent = true;
+                        levelEnd.Parent = this;
+                        levelEnd.RenderParent = true;
 
-                        ScreenManager.Manager.RegisterScreen(m_lvlEnd);
+                        ScreenManager.Manager.RegisterScreen(levelEnd);
                     }
                 }
                 
@@ -601,7 +601,7 @@ namespace TopTruck.Screens
             // Subtracting 50 makes a slider value of 50 neutral. A value of 0 becomes -50, which
             // gives a world lean of 0.25.
             value -= 50;
-            m_LeanValue = (float)value;
+            m_LeanValue = value;
             m_World.SetTruckLean(0, value / -200f);
         }
 

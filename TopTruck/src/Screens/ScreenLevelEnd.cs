@@ -85,7 +85,7 @@ namespace TopTruck.Screens
 
             
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < TopTruck.MAX_STARS; i++)
             {
                 Sprite star;
                 // Lights one star per point of score, e.g. score 2 lights the first two of three.
@@ -120,7 +120,7 @@ namespace TopTruck.Screens
             }
 
             
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < TopTruck.MAX_STARS; i++)
             {
                 m_Stars[i].m_Position = m_MenuPosition + new Vector2((i * 50) - 50, 20.0f); 
             }

@@ -340,7 +340,7 @@ namespace TopTruck.Screens
             {
                 // Keys take the form "scoreP<pack>L<level>". For pack 2, level 3 the key is
                 // "scoreP2L3". A value of -12345 means no time is stored.
-                levelScores.Add(((int)StorageManager.GetData("scoreP" + this.m_Pack + "L" + i)));
+                levelScores.Add(StorageManager.GetData("scoreP" + this.m_Pack + "L" + i));
                 levelStars.Add((StorageManager.GetData("starsP" + this.m_Pack + "L" + i)));
 
                 //Set the time text
