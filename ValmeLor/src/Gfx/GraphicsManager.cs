@@ -320,7 +320,6 @@ namespace ValmeLor.Gfx
 				if ( newTexture != null )
 				{
 					newNode = new Sprite(newTexture, new Vector2(0,0), 0.0f, 1.0f, 1.0f );
-					newNode.m_Color = Color.White;
 				}
 
                 if (newNode != null)
@@ -348,7 +347,6 @@ namespace ValmeLor.Gfx
                 AnimatedSprite newNode = textures.Count > 0 ? new AnimatedSprite(textures.ToArray(), new Vector2(0,0), 0.0f, 1.0f, 1.0f ) : null;
 				if ( newNode != null )
 				{
-					newNode.m_Color = Color.White;
 					m_NodeList.Add( newNode );
 				}
 
