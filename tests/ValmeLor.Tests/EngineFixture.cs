@@ -19,6 +19,8 @@ namespace ValmeLor.Tests
         public EngineGame()
         {
             Engine.Initialize(this, true);
+            // Each RunOneFrame runs exactly one update and one draw, however slow the machine.
+            IsFixedTimeStep = false;
             ((GraphicsDeviceManager)Services.GetService(typeof(IGraphicsDeviceManager))).PreferMultiSampling = false;
         }
 
